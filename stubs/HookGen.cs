@@ -1,0 +1,141 @@
+// Stand-in for MonoMod's HookGen (the On. and IL. members that the mod hooks) and MonoMod.Cil. IL.Player.UpdateAnimation
+// edits Player.UpdateAnimation with a Lib.Harmony transpiler; the manipulator sees Harmony's instructions as Mono.Cecil's.
+using HarmonyLib;
+using Mono.Cecil.Cil;
+using MonoMod.Cil;
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Linq.Expressions;
+using System.Reflection;
+using UnityEngine;
+
+internal static class HookChain {
+  // The stand-in's body as orig inside every hook of the On. field, the last added outermost.
+  public static T Of<T>(Delegate hooks, T orig) where T : Delegate {
+    ParameterExpression[] parameters = typeof(T).GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
+    foreach (Delegate hook in hooks?.GetInvocationList() ?? new Delegate[0]) {
+      orig = Expression.Lambda<T>(Expression.Invoke(Expression.Constant(hook), parameters.Prepend<Expression>(Expression.Constant(orig))), parameters).Compile();
+    }
+    return orig;
+  }
+}
+
+namespace On {
+  public static class RainWorld {
+    public delegate void orig_OnModsInit(global::RainWorld self);
+    public static Action<orig_OnModsInit, global::RainWorld> OnModsInit;
+  }
+
+  public static class FAtlasManager {
+    public delegate void orig_AddAtlas(global::FAtlasManager self, FAtlas atlas);
+    public static Action<orig_AddAtlas, global::FAtlasManager, FAtlas> AddAtlas;
+  }
+
+  public static class Player {
+    public delegate void orig_ctor(global::Player self, AbstractCreature abstractCreature, World world);
+    public delegate void orig_Update(global::Player self, bool eu);
+    public static Action<orig_ctor, global::Player, AbstractCreature, World> ctor;
+    public static Action<orig_Update, global::Player, bool> Update;
+  }
+
+  public static class PlayerGraphics {
+    public delegate void orig_ctor(global::PlayerGraphics self, PhysicalObject ow);
+    public delegate void orig_InitiateSprites(global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam);
+    public delegate void orig_DrawSprites(global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos);
+    public delegate void orig_Update(global::PlayerGraphics self);
+    public delegate void orig_AddToContainer(global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner);
+    public static Action<orig_ctor, global::PlayerGraphics, PhysicalObject> ctor;
+    public static Action<orig_InitiateSprites, global::PlayerGraphics, RoomCamera.SpriteLeaser, RoomCamera> InitiateSprites;
+    public static Action<orig_DrawSprites, global::PlayerGraphics, RoomCamera.SpriteLeaser, RoomCamera, float, Vector2> DrawSprites;
+    public static Action<orig_Update, global::PlayerGraphics> Update;
+    public static Action<orig_AddToContainer, global::PlayerGraphics, RoomCamera.SpriteLeaser, RoomCamera, FContainer> AddToContainer;
+  }
+
+  public static class LizardAI {
+    public delegate CreatureTemplate.Relationship orig_IUseARelationshipTracker_UpdateDynamicRelationship(global::LizardAI self, RelationshipTracker.DynamicRelationship dRelation);
+    public static Func<orig_IUseARelationshipTracker_UpdateDynamicRelationship, global::LizardAI, RelationshipTracker.DynamicRelationship, CreatureTemplate.Relationship> IUseARelationshipTracker_UpdateDynamicRelationship;
+  }
+
+  public static class ScavengerAI {
+    public delegate void orig_ctor(global::ScavengerAI self, AbstractCreature creature, World world);
+    public delegate void orig_Update(global::ScavengerAI self);
+    public delegate CreatureTemplate.Relationship orig_IUseARelationshipTracker_UpdateDynamicRelationship(global::ScavengerAI self, RelationshipTracker.DynamicRelationship dRelation);
+    public static Action<orig_ctor, global::ScavengerAI, AbstractCreature, World> ctor;
+    public static Action<orig_Update, global::ScavengerAI> Update;
+    public static Func<orig_IUseARelationshipTracker_UpdateDynamicRelationship, global::ScavengerAI, RelationshipTracker.DynamicRelationship, CreatureTemplate.Relationship> IUseARelationshipTracker_UpdateDynamicRelationship;
+  }
+}
+
+namespace IL {
+  public static class Player {
+    private static ILContext.Manipulator manipulator;
+
+    public static event ILContext.Manipulator UpdateAnimation {
+      add {
+        manipulator = value;
+        new Harmony("IL.Player").Patch(typeof(global::Player).GetMethod("UpdateAnimation"), transpiler: new HarmonyMethod(typeof(Player), nameof(Transpiler)));
+      }
+      remove { }
+    }
+
+    // The originals go back as they came; what the manipulator emitted becomes Harmony's.
+    private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions) {
+      ILContext il = new ILContext();
+      Dictionary<Instruction, CodeInstruction> originals = new Dictionary<Instruction, CodeInstruction>();
+      foreach (CodeInstruction original in instructions) {
+        il.Instrs.Add(ILContext.Create(ILContext.cecilCodes[original.opcode.Value], original.operand));
+        originals[il.Instrs.Last()] = original;
+      }
+      manipulator(il);
+      return il.Instrs.Select(i => originals.TryGetValue(i, out CodeInstruction original) ? original
+        : i.Operand as CodeInstruction ?? new CodeInstruction(ILContext.emitCodes[i.OpCode.Value], i.Operand)).ToList();
+    }
+  }
+}
+
+namespace MonoMod.Cil {
+  public class ILContext {
+    public delegate void Manipulator(ILContext il);
+    internal List<Instruction> Instrs = new List<Instruction>();
+    internal static Dictionary<short, OpCode> cecilCodes = typeof(OpCodes).GetFields().Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
+    internal static Dictionary<short, System.Reflection.Emit.OpCode> emitCodes = typeof(System.Reflection.Emit.OpCodes).GetFields()
+      .Select(f => (System.Reflection.Emit.OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
+
+    // Its operand may be a reflection member, or Harmony's call of a delegate.
+    internal static Instruction Create(OpCode opcode, object operand) {
+      Instruction instruction = Instruction.Create(OpCodes.Nop);
+      instruction.OpCode = opcode;
+      instruction.Operand = operand;
+      return instruction;
+    }
+  }
+
+  public enum MoveType { Before, After }
+
+  public class ILCursor {
+    private ILContext context;
+    private int index;
+    public ILCursor(ILContext context) { this.context = context; }
+    public Instruction Prev => context.Instrs[index - 1];
+    public ILCursor GotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates) => TryGotoNext(moveType, predicates) ? this : throw new KeyNotFoundException();
+
+    public bool TryGotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates) {
+      for (int i = index; i + predicates.Length <= context.Instrs.Count; i++) {
+        if (predicates.Select((predicate, j) => predicate(context.Instrs[i + j])).All(match => match)) {
+          index = moveType == MoveType.After ? i + predicates.Length : i;
+          return true;
+        }
+      }
+      return false;
+    }
+
+    public void Emit(OpCode opcode) => context.Instrs.Insert(index++, ILContext.Create(opcode, null));
+    public void EmitDelegate<T>(T cb) where T : Delegate => context.Instrs.Insert(index++, ILContext.Create(OpCodes.Call, CodeInstruction.CallClosure(cb)));
+  }
+
+  public static class ILPatternMatchingExt {
+    public static bool MatchLdsfld<T>(this Instruction instr, string name) => instr.OpCode == OpCodes.Ldsfld && instr.Operand is FieldInfo field && field.DeclaringType == typeof(T) && field.Name == name;
+    public static bool MatchCall<T>(this Instruction instr, string name) => instr.OpCode == OpCodes.Call && instr.Operand is MethodBase method && method.DeclaringType == typeof(T) && method.Name == name;
+  }
+}

@@ -1,0 +1,246 @@
+// Stand-in for Rain World (with RWCustom and MoreSlugcats) and its Futile renderer: only the members that the mod
+// and the example call. A hooked method runs its own body as orig inside the hooks of its On. field (HookGen.cs).
+using MoreSlugcats;
+using Newtonsoft.Json.Linq;
+using RWCustom;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.CompilerServices;
+using UnityEngine;
+
+namespace RWCustom {
+  public static class Custom {
+    public static RainWorld rainWorld;
+    public static float Dist(Vector2 a, Vector2 b) => (float)Math.Sqrt((b.x - a.x) * (b.x - a.x) + (b.y - a.y) * (b.y - a.y));
+    public static Vector2 DirVec(Vector2 a, Vector2 b) => (b - a).normalized;
+    public static Vector2 PerpendicularVector(Vector2 v) => Vector2.Perpendicular(v.normalized);
+    public static float AimFromOneVectorToAnother(Vector2 a, Vector2 b) => (float)(Math.Atan2(b.x - a.x, b.y - a.y) * 180 / Math.PI);
+    public static Color hexToColor(string hex) {
+      Func<int, float> part = i => Convert.ToInt32(hex.Substring(i, 2), 16) / 255f;
+      return new Color(part(0), part(2), part(4));
+    }
+  }
+}
+
+namespace MoreSlugcats {
+  public static class MoreSlugcatsEnums {
+    public static class SlugcatStatsName { public static SlugcatStats.Name Rivulet = new SlugcatStats.Name("Rivulet", false); }
+  }
+}
+
+public class RainWorld {
+  public Dictionary<string, FShader> Shaders = new Dictionary<string, FShader>();
+  public RainWorld() { Custom.rainWorld = this; }
+  public void OnModsInit() => HookChain.Of<On.RainWorld.orig_OnModsInit>(On.RainWorld.OnModsInit, self => { })(this);
+}
+
+public static class ModManager {
+  public static List<Mod> ActiveMods = new List<Mod>();
+  public class Mod { public string id, path; }
+}
+
+public static class AssetManager {
+  public static string ResolveFilePath(string path) => ModManager.ActiveMods.Select(mod => Path.Combine(mod.path, path)).LastOrDefault(File.Exists) ?? path;
+}
+
+public class RainWorldGame { public RainWorld rainWorld; public StoryGameSession GetStorySession; }
+public class StoryGameSession { public SaveState saveState; }
+public class SaveState { public List<string> unrecognizedSaveStrings; }
+public class World { public RainWorldGame game; }
+
+public class SlugcatStats {
+  public Name name;
+  public class Name {
+    private string value;
+    public Name(string value, bool register) { this.value = value; }
+    public override string ToString() => value;
+    public override bool Equals(object obj) => obj is Name other && other.value == value;
+    public override int GetHashCode() => value.GetHashCode();
+    public static bool operator ==(Name a, Name b) => Equals(a, b);
+    public static bool operator !=(Name a, Name b) => !Equals(a, b);
+  }
+}
+
+public class CreatureTemplate {
+  public Type type;
+  public enum Type { BlueLizard, GreenLizard, RedLizard, BlackLizard }
+  public struct Relationship {
+    public Type type;
+    public float intensity;
+    public Relationship(Type type, float intensity) { this.type = type; this.intensity = intensity; }
+    public enum Type { Ignores, Eats, Afraid }
+  }
+}
+
+public class PlayerState { public int playerNumber; public SlugcatStats.Name slugcatCharacter; }
+public class AbstractCreature { public World world; public CreatureTemplate creatureTemplate; public object state; public PhysicalObject realizedCreature; }
+public class BodyChunk { public Vector2 pos, vel; }
+
+public class PhysicalObject {
+  public BodyChunk[] bodyChunks = { new BodyChunk(), new BodyChunk() };
+  public BodyChunk mainBodyChunk => bodyChunks[0];
+  public PlayerGraphics graphicsModule;
+}
+
+public class Player : PhysicalObject {
+  public AbstractCreature abstractCreature;
+  public SlugcatStats slugcatStats;
+  public AnimationIndex animation = AnimationIndex.None;
+  public BodyModeIndex bodyMode;
+  public int flipDirection = 1;
+  public float swimSpeed, rollSpeed;
+  public PlayerState playerState => abstractCreature.state as PlayerState;
+  public bool isRivulet => slugcatStats.name == MoreSlugcatsEnums.SlugcatStatsName.Rivulet;
+
+  public Player(AbstractCreature abstractCreature, World world) => HookChain.Of<On.Player.orig_ctor>(On.Player.ctor, (self, creature, w) => {
+    self.abstractCreature = creature;
+    creature.realizedCreature = self;
+    self.slugcatStats = new SlugcatStats { name = self.playerState.slugcatCharacter };
+  })(this, abstractCreature, world);
+  public void Update(bool eu) => HookChain.Of<On.Player.orig_Update>(On.Player.Update, (self, e) => self.UpdateAnimation())(this, eu);
+  // Not inlined, so that the edit of IL.Player.UpdateAnimation runs.
+  [MethodImpl(MethodImplOptions.NoInlining)]
+  public void UpdateAnimation() {
+    if (animation == AnimationIndex.DeepSwim) swimSpeed = isRivulet ? 1.5f : 1f;
+    else if (animation == AnimationIndex.Roll) rollSpeed = isRivulet ? 1.5f : 1f;
+  }
+
+  public class AnimationIndex {
+    public static readonly AnimationIndex None = new AnimationIndex(), DeepSwim = new AnimationIndex(), Roll = new AnimationIndex();
+  }
+  public enum BodyModeIndex { Default, Stand, Crawl, CorridorClimb, ClimbIntoShortCut }
+}
+
+public class GenericBodyPart {
+  public Vector2 pos, lastPos;
+  public float rad;
+  public GenericBodyPart(PlayerGraphics owner, float rad, float surfaceFric, float airFriction, BodyChunk connection) {
+    this.rad = rad;
+    pos = lastPos = connection.pos;
+  }
+  public void Update() => lastPos = pos;
+  public void ConnectToPoint(Vector2 pnt, float connectionRad, bool push, float elasticMovement, Vector2 hostVel, float adaptVel, float exaggerateVel) {
+    if (Custom.Dist(pos, pnt) > connectionRad) pos = pnt + Custom.DirVec(pnt, pos) * connectionRad;
+  }
+}
+
+public class PlayerGraphics {
+  public Player player;
+  public Vector2[,] drawPositions = new Vector2[2, 2];
+  public GenericBodyPart head;
+
+  public PlayerGraphics(PhysicalObject ow) => HookChain.Of<On.PlayerGraphics.orig_ctor>(On.PlayerGraphics.ctor, (self, owner) => {
+    self.player = (Player)owner;
+    owner.graphicsModule = self;
+    self.head = new GenericBodyPart(self, 5f, 0.5f, 0.99f, owner.mainBodyChunk);
+  })(this, ow);
+  public void InitiateSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam) => HookChain.Of<On.PlayerGraphics.orig_InitiateSprites>(On.PlayerGraphics.InitiateSprites, (self, s, r) => {
+    s.sprites = Enumerable.Range(0, 12).Select(i => new FSprite()).ToArray();
+    self.AddToContainer(s, r, null);
+  })(this, sLeaser, rCam);
+  public void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos) =>
+    HookChain.Of<On.PlayerGraphics.orig_DrawSprites>(On.PlayerGraphics.DrawSprites, (self, s, r, t, c) => { })(this, sLeaser, rCam, timeStacker, camPos);
+  public void Update() => HookChain.Of<On.PlayerGraphics.orig_Update>(On.PlayerGraphics.Update, self => {
+    for (int i = 0; i < 2; i++) {
+      self.drawPositions[i, 1] = self.drawPositions[i, 0];
+      self.drawPositions[i, 0] = self.player.bodyChunks[i].pos;
+    }
+    self.head.Update();
+    self.head.pos = self.player.mainBodyChunk.pos;
+  })(this);
+  public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner) => HookChain.Of<On.PlayerGraphics.orig_AddToContainer>(On.PlayerGraphics.AddToContainer, (self, s, r, c) => {
+    foreach (FSprite sprite in s.sprites) (c ?? r.ReturnFContainer("Midground")).AddChild(sprite);
+  })(this, sLeaser, rCam, newContatiner);
+}
+
+public class RoomCamera {
+  public RainWorldGame game;
+  private Dictionary<string, FContainer> containers = new Dictionary<string, FContainer>();
+  public FContainer ReturnFContainer(string layerName) => containers.TryGetValue(layerName, out FContainer container) ? container : containers[layerName] = new FContainer();
+  public class SpriteLeaser { public FSprite[] sprites; }
+}
+
+public interface IUseARelationshipTracker {
+  CreatureTemplate.Relationship UpdateDynamicRelationship(RelationshipTracker.DynamicRelationship dRelation);
+}
+
+public class Tracker {
+  public class CreatureRepresentation { public AbstractCreature representedCreature; }
+}
+
+public class RelationshipTracker {
+  public class TrackedCreatureState { }
+  public class DynamicRelationship { public Tracker.CreatureRepresentation trackerRep; public TrackedCreatureState state; }
+}
+
+public class LizardAI : IUseARelationshipTracker {
+  public AbstractCreature creature;
+  public int usedToVultureMask;
+  CreatureTemplate.Relationship IUseARelationshipTracker.UpdateDynamicRelationship(RelationshipTracker.DynamicRelationship dRelation) =>
+    HookChain.Of<On.LizardAI.orig_IUseARelationshipTracker_UpdateDynamicRelationship>(On.LizardAI.IUseARelationshipTracker_UpdateDynamicRelationship,
+      (self, d) => new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.Eats, 1f))(this, dRelation);
+}
+
+public class ScavengerAI : IUseARelationshipTracker {
+  public enum ViolenceType { None, NonLethal }
+  public class ScavengerTrackState : RelationshipTracker.TrackedCreatureState { public ViolenceType taggedViolenceType; }
+  public ScavengerAI(AbstractCreature creature, World world) => HookChain.Of<On.ScavengerAI.orig_ctor>(On.ScavengerAI.ctor, (self, c, w) => { })(this, creature, world);
+  public void Update() => HookChain.Of<On.ScavengerAI.orig_Update>(On.ScavengerAI.Update, self => { })(this);
+  CreatureTemplate.Relationship IUseARelationshipTracker.UpdateDynamicRelationship(RelationshipTracker.DynamicRelationship dRelation) =>
+    HookChain.Of<On.ScavengerAI.orig_IUseARelationshipTracker_UpdateDynamicRelationship>(On.ScavengerAI.IUseARelationshipTracker_UpdateDynamicRelationship,
+      (self, d) => new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.Ignores, 0f))(this, dRelation);
+}
+
+public class FNode {
+  public FContainer container;
+  public bool isVisible = true;
+  public Color color;
+  public void MoveBehindOtherNode(FNode node) { }
+  public void MoveInFrontOfOtherNode(FNode node) { }
+  public void MoveToFront() { }
+}
+
+public class FContainer : FNode { public void AddChild(FNode node) => node.container = this; }
+public class FFacetRenderLayer { public MeshRenderer _meshRenderer = new MeshRenderer(); }
+
+public class FSprite : FNode {
+  public FShader shader;
+  public FAtlasElement element;
+  public FFacetRenderLayer _renderLayer = new FFacetRenderLayer();
+}
+
+public class TriangleMesh : FSprite {
+  public Vector2[] vertices;
+  public void MoveVertice(int index, Vector2 pos) => vertices[index] = pos;
+  public static TriangleMesh MakeLongMesh(int segments, bool pointyTip, bool customColor, string elementName) =>
+    new TriangleMesh { element = Futile.atlasManager.GetElementWithName(elementName), vertices = new Vector2[segments * 2] };
+}
+
+public class FShader {
+  public string name;
+  public Shader shader;
+  public static FShader CreateShader(string name, Shader shader) => new FShader { name = name, shader = shader };
+}
+
+public class FAtlasElement { public string name; }
+public class FAtlas { public List<FAtlasElement> elements = new List<FAtlasElement>(); }
+
+public class FAtlasManager {
+  private Dictionary<string, FAtlasElement> elements = new Dictionary<string, FAtlasElement>();
+  public void AddAtlas(FAtlas atlas) => HookChain.Of<On.FAtlasManager.orig_AddAtlas>(On.FAtlasManager.AddAtlas, (self, a) => {
+    foreach (FAtlasElement element in a.elements) self.elements[element.name] = element;
+  })(this, atlas);
+  // The .txt is TexturePacker's JSON: the keys of its "frames" are the element names.
+  public void LoadAtlas(string atlasPath) => AddAtlas(new FAtlas {
+    elements = JObject.Parse(File.ReadAllText(AssetManager.ResolveFilePath(atlasPath + ".txt")))["frames"].Cast<JProperty>().Select(frame => new FAtlasElement { name = frame.Name }).ToList()
+  });
+  public void LoadImage(string imagePath) {
+    if (!File.Exists(AssetManager.ResolveFilePath(imagePath + ".png"))) throw new FileNotFoundException(imagePath);
+    AddAtlas(new FAtlas { elements = { new FAtlasElement { name = imagePath } } });
+  }
+  public FAtlasElement GetElementWithName(string elementName) => elements.TryGetValue(elementName, out FAtlasElement element) ? element : throw new KeyNotFoundException(elementName);
+}
+
+public static class Futile { public static FAtlasManager atlasManager = new FAtlasManager(); }
