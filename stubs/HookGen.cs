@@ -10,12 +10,18 @@ using System.Linq.Expressions;
 using System.Reflection;
 using UnityEngine;
 
+public class Hook<T> where T : Delegate {
+  internal Delegate hooks;
+  public static Hook<T> operator +(Hook<T> hook, Delegate added) => new() { hooks = Delegate.Combine(hook?.hooks, added) };
+  public static Hook<T> operator -(Hook<T> hook, Delegate removed) => new() { hooks = Delegate.Remove(hook?.hooks, removed) };
+}
+
 internal static class HookChain {
-  // The stand-in's body as orig inside every hook of the On. field, the last added outermost.
-  public static T Of<T>(Delegate hooks, T orig) where T : Delegate {
+  // The body as orig inside every hook, the last added outermost.
+  public static T Run<T>(this Hook<T> hook, T orig) where T : Delegate {
     ParameterExpression[] parameters = typeof(T).GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
-    foreach (Delegate hook in hooks?.GetInvocationList() ?? new Delegate[0]) {
-      orig = Expression.Lambda<T>(Expression.Invoke(Expression.Constant(hook), parameters.Prepend<Expression>(Expression.Constant(orig))), parameters).Compile();
+    foreach (Delegate added in hook?.hooks?.GetInvocationList() ?? new Delegate[0]) {
+      orig = Expression.Lambda<T>(Expression.Invoke(Expression.Constant(added), parameters.Prepend<Expression>(Expression.Constant(orig))), parameters).Compile();
     }
     return orig;
   }
@@ -24,19 +30,19 @@ internal static class HookChain {
 namespace On {
   public static class RainWorld {
     public delegate void orig_OnModsInit(global::RainWorld self);
-    public static Action<orig_OnModsInit, global::RainWorld> OnModsInit;
+    public static Hook<orig_OnModsInit> OnModsInit;
   }
 
   public static class FAtlasManager {
     public delegate void orig_AddAtlas(global::FAtlasManager self, FAtlas atlas);
-    public static Action<orig_AddAtlas, global::FAtlasManager, FAtlas> AddAtlas;
+    public static Hook<orig_AddAtlas> AddAtlas;
   }
 
   public static class Player {
     public delegate void orig_ctor(global::Player self, AbstractCreature abstractCreature, World world);
     public delegate void orig_Update(global::Player self, bool eu);
-    public static Action<orig_ctor, global::Player, AbstractCreature, World> ctor;
-    public static Action<orig_Update, global::Player, bool> Update;
+    public static Hook<orig_ctor> ctor;
+    public static Hook<orig_Update> Update;
   }
 
   public static class PlayerGraphics {
@@ -45,25 +51,25 @@ namespace On {
     public delegate void orig_DrawSprites(global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos);
     public delegate void orig_Update(global::PlayerGraphics self);
     public delegate void orig_AddToContainer(global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner);
-    public static Action<orig_ctor, global::PlayerGraphics, PhysicalObject> ctor;
-    public static Action<orig_InitiateSprites, global::PlayerGraphics, RoomCamera.SpriteLeaser, RoomCamera> InitiateSprites;
-    public static Action<orig_DrawSprites, global::PlayerGraphics, RoomCamera.SpriteLeaser, RoomCamera, float, Vector2> DrawSprites;
-    public static Action<orig_Update, global::PlayerGraphics> Update;
-    public static Action<orig_AddToContainer, global::PlayerGraphics, RoomCamera.SpriteLeaser, RoomCamera, FContainer> AddToContainer;
+    public static Hook<orig_ctor> ctor;
+    public static Hook<orig_InitiateSprites> InitiateSprites;
+    public static Hook<orig_DrawSprites> DrawSprites;
+    public static Hook<orig_Update> Update;
+    public static Hook<orig_AddToContainer> AddToContainer;
   }
 
   public static class LizardAI {
     public delegate CreatureTemplate.Relationship orig_IUseARelationshipTracker_UpdateDynamicRelationship(global::LizardAI self, RelationshipTracker.DynamicRelationship dRelation);
-    public static Func<orig_IUseARelationshipTracker_UpdateDynamicRelationship, global::LizardAI, RelationshipTracker.DynamicRelationship, CreatureTemplate.Relationship> IUseARelationshipTracker_UpdateDynamicRelationship;
+    public static Hook<orig_IUseARelationshipTracker_UpdateDynamicRelationship> IUseARelationshipTracker_UpdateDynamicRelationship;
   }
 
   public static class ScavengerAI {
     public delegate void orig_ctor(global::ScavengerAI self, AbstractCreature creature, World world);
     public delegate void orig_Update(global::ScavengerAI self);
     public delegate CreatureTemplate.Relationship orig_IUseARelationshipTracker_UpdateDynamicRelationship(global::ScavengerAI self, RelationshipTracker.DynamicRelationship dRelation);
-    public static Action<orig_ctor, global::ScavengerAI, AbstractCreature, World> ctor;
-    public static Action<orig_Update, global::ScavengerAI> Update;
-    public static Func<orig_IUseARelationshipTracker_UpdateDynamicRelationship, global::ScavengerAI, RelationshipTracker.DynamicRelationship, CreatureTemplate.Relationship> IUseARelationshipTracker_UpdateDynamicRelationship;
+    public static Hook<orig_ctor> ctor;
+    public static Hook<orig_Update> Update;
+    public static Hook<orig_IUseARelationshipTracker_UpdateDynamicRelationship> IUseARelationshipTracker_UpdateDynamicRelationship;
   }
 }
 
@@ -79,10 +85,9 @@ namespace IL {
       remove { }
     }
 
-    // The originals go back as they came; what the manipulator emitted becomes Harmony's.
     private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions) {
-      ILContext il = new ILContext();
-      Dictionary<Instruction, CodeInstruction> originals = new Dictionary<Instruction, CodeInstruction>();
+      ILContext il = new();
+      Dictionary<Instruction, CodeInstruction> originals = new();
       foreach (CodeInstruction original in instructions) {
         il.Instrs.Add(ILContext.Create(ILContext.cecilCodes[original.opcode.Value], original.operand));
         originals[il.Instrs.Last()] = original;
@@ -97,12 +102,11 @@ namespace IL {
 namespace MonoMod.Cil {
   public class ILContext {
     public delegate void Manipulator(ILContext il);
-    internal List<Instruction> Instrs = new List<Instruction>();
+    internal List<Instruction> Instrs = new();
     internal static Dictionary<short, OpCode> cecilCodes = typeof(OpCodes).GetFields().Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
     internal static Dictionary<short, System.Reflection.Emit.OpCode> emitCodes = typeof(System.Reflection.Emit.OpCodes).GetFields()
       .Select(f => (System.Reflection.Emit.OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
 
-    // Its operand may be a reflection member, or Harmony's call of a delegate.
     internal static Instruction Create(OpCode opcode, object operand) {
       Instruction instruction = Instruction.Create(OpCodes.Nop);
       instruction.OpCode = opcode;

@@ -1,5 +1,5 @@
-// Stand-in for Rain World (with RWCustom and MoreSlugcats) and its Futile renderer: only the members that the mod
-// and the example call. A hooked method runs its own body as orig inside the hooks of its On. field (HookGen.cs).
+// Stand-in for Rain World (with RWCustom and MoreSlugcats) and its Futile renderer: only the members that the mod and
+// the example call. A hooked method runs its body as orig inside the hooks of its On. field.
 using MoreSlugcats;
 using Newtonsoft.Json.Linq;
 using RWCustom;
@@ -19,25 +19,25 @@ namespace RWCustom {
     public static float AimFromOneVectorToAnother(Vector2 a, Vector2 b) => (float)(Math.Atan2(b.x - a.x, b.y - a.y) * 180 / Math.PI);
     public static Color hexToColor(string hex) {
       Func<int, float> part = i => Convert.ToInt32(hex.Substring(i, 2), 16) / 255f;
-      return new Color(part(0), part(2), part(4));
+      return new(part(0), part(2), part(4));
     }
   }
 }
 
 namespace MoreSlugcats {
   public static class MoreSlugcatsEnums {
-    public static class SlugcatStatsName { public static SlugcatStats.Name Rivulet = new SlugcatStats.Name("Rivulet", false); }
+    public static class SlugcatStatsName { public static SlugcatStats.Name Rivulet = new("Rivulet", false); }
   }
 }
 
 public class RainWorld {
-  public Dictionary<string, FShader> Shaders = new Dictionary<string, FShader>();
+  public Dictionary<string, FShader> Shaders = new();
   public RainWorld() { Custom.rainWorld = this; }
-  public void OnModsInit() => HookChain.Of<On.RainWorld.orig_OnModsInit>(On.RainWorld.OnModsInit, self => { })(this);
+  public void OnModsInit() => On.RainWorld.OnModsInit.Run(self => { })(this);
 }
 
 public static class ModManager {
-  public static List<Mod> ActiveMods = new List<Mod>();
+  public static List<Mod> ActiveMods = new();
   public class Mod { public string id, path; }
 }
 
@@ -79,7 +79,7 @@ public class AbstractCreature { public World world; public CreatureTemplate crea
 public class BodyChunk { public Vector2 pos, vel; }
 
 public class PhysicalObject {
-  public BodyChunk[] bodyChunks = { new BodyChunk(), new BodyChunk() };
+  public BodyChunk[] bodyChunks = { new(), new() };
   public BodyChunk mainBodyChunk => bodyChunks[0];
   public PlayerGraphics graphicsModule;
 }
@@ -89,17 +89,17 @@ public class Player : PhysicalObject {
   public SlugcatStats slugcatStats;
   public AnimationIndex animation = AnimationIndex.None;
   public BodyModeIndex bodyMode;
-  public int flipDirection = 1;
+  public int flipDirection;
   public float swimSpeed, rollSpeed;
   public PlayerState playerState => abstractCreature.state as PlayerState;
   public bool isRivulet => slugcatStats.name == MoreSlugcatsEnums.SlugcatStatsName.Rivulet;
 
-  public Player(AbstractCreature abstractCreature, World world) => HookChain.Of<On.Player.orig_ctor>(On.Player.ctor, (self, creature, w) => {
+  public Player(AbstractCreature abstractCreature, World world) => On.Player.ctor.Run((self, creature, w) => {
     self.abstractCreature = creature;
     creature.realizedCreature = self;
-    self.slugcatStats = new SlugcatStats { name = self.playerState.slugcatCharacter };
+    self.slugcatStats = new() { name = self.playerState.slugcatCharacter };
   })(this, abstractCreature, world);
-  public void Update(bool eu) => HookChain.Of<On.Player.orig_Update>(On.Player.Update, (self, e) => self.UpdateAnimation())(this, eu);
+  public void Update(bool eu) => On.Player.Update.Run((self, e) => self.UpdateAnimation())(this, eu);
   // Not inlined, so that the edit of IL.Player.UpdateAnimation runs.
   [MethodImpl(MethodImplOptions.NoInlining)]
   public void UpdateAnimation() {
@@ -108,7 +108,7 @@ public class Player : PhysicalObject {
   }
 
   public class AnimationIndex {
-    public static readonly AnimationIndex None = new AnimationIndex(), DeepSwim = new AnimationIndex(), Roll = new AnimationIndex();
+    public static readonly AnimationIndex None = new(), DeepSwim = new(), Roll = new();
   }
   public enum BodyModeIndex { Default, Stand, Crawl, CorridorClimb, ClimbIntoShortCut }
 }
@@ -131,18 +131,18 @@ public class PlayerGraphics {
   public Vector2[,] drawPositions = new Vector2[2, 2];
   public GenericBodyPart head;
 
-  public PlayerGraphics(PhysicalObject ow) => HookChain.Of<On.PlayerGraphics.orig_ctor>(On.PlayerGraphics.ctor, (self, owner) => {
+  public PlayerGraphics(PhysicalObject ow) => On.PlayerGraphics.ctor.Run((self, owner) => {
     self.player = (Player)owner;
     owner.graphicsModule = self;
-    self.head = new GenericBodyPart(self, 5f, 0.5f, 0.99f, owner.mainBodyChunk);
+    self.head = new(self, 5f, 0.5f, 0.99f, owner.mainBodyChunk);
   })(this, ow);
-  public void InitiateSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam) => HookChain.Of<On.PlayerGraphics.orig_InitiateSprites>(On.PlayerGraphics.InitiateSprites, (self, s, r) => {
+  public void InitiateSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam) => On.PlayerGraphics.InitiateSprites.Run((self, s, r) => {
     s.sprites = Enumerable.Range(0, 12).Select(i => new FSprite()).ToArray();
     self.AddToContainer(s, r, null);
   })(this, sLeaser, rCam);
   public void DrawSprites(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos) =>
-    HookChain.Of<On.PlayerGraphics.orig_DrawSprites>(On.PlayerGraphics.DrawSprites, (self, s, r, t, c) => { })(this, sLeaser, rCam, timeStacker, camPos);
-  public void Update() => HookChain.Of<On.PlayerGraphics.orig_Update>(On.PlayerGraphics.Update, self => {
+    On.PlayerGraphics.DrawSprites.Run((self, s, r, t, c) => { })(this, sLeaser, rCam, timeStacker, camPos);
+  public void Update() => On.PlayerGraphics.Update.Run(self => {
     for (int i = 0; i < 2; i++) {
       self.drawPositions[i, 1] = self.drawPositions[i, 0];
       self.drawPositions[i, 0] = self.player.bodyChunks[i].pos;
@@ -150,15 +150,15 @@ public class PlayerGraphics {
     self.head.Update();
     self.head.pos = self.player.mainBodyChunk.pos;
   })(this);
-  public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner) => HookChain.Of<On.PlayerGraphics.orig_AddToContainer>(On.PlayerGraphics.AddToContainer, (self, s, r, c) => {
+  public void AddToContainer(RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner) => On.PlayerGraphics.AddToContainer.Run((self, s, r, c) => {
     foreach (FSprite sprite in s.sprites) (c ?? r.ReturnFContainer("Midground")).AddChild(sprite);
   })(this, sLeaser, rCam, newContatiner);
 }
 
 public class RoomCamera {
   public RainWorldGame game;
-  private Dictionary<string, FContainer> containers = new Dictionary<string, FContainer>();
-  public FContainer ReturnFContainer(string layerName) => containers.TryGetValue(layerName, out FContainer container) ? container : containers[layerName] = new FContainer();
+  private Dictionary<string, FContainer> containers = new();
+  public FContainer ReturnFContainer(string layerName) => containers.TryGetValue(layerName, out FContainer container) ? container : containers[layerName] = new();
   public class SpriteLeaser { public FSprite[] sprites; }
 }
 
@@ -179,23 +179,21 @@ public class LizardAI : IUseARelationshipTracker {
   public AbstractCreature creature;
   public int usedToVultureMask;
   CreatureTemplate.Relationship IUseARelationshipTracker.UpdateDynamicRelationship(RelationshipTracker.DynamicRelationship dRelation) =>
-    HookChain.Of<On.LizardAI.orig_IUseARelationshipTracker_UpdateDynamicRelationship>(On.LizardAI.IUseARelationshipTracker_UpdateDynamicRelationship,
-      (self, d) => new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.Eats, 1f))(this, dRelation);
+    On.LizardAI.IUseARelationshipTracker_UpdateDynamicRelationship.Run((self, d) => new(CreatureTemplate.Relationship.Type.Eats, 1f))(this, dRelation);
 }
 
 public class ScavengerAI : IUseARelationshipTracker {
   public enum ViolenceType { None, NonLethal }
   public class ScavengerTrackState : RelationshipTracker.TrackedCreatureState { public ViolenceType taggedViolenceType; }
-  public ScavengerAI(AbstractCreature creature, World world) => HookChain.Of<On.ScavengerAI.orig_ctor>(On.ScavengerAI.ctor, (self, c, w) => { })(this, creature, world);
-  public void Update() => HookChain.Of<On.ScavengerAI.orig_Update>(On.ScavengerAI.Update, self => { })(this);
+  public ScavengerAI(AbstractCreature creature, World world) => On.ScavengerAI.ctor.Run((self, c, w) => { })(this, creature, world);
+  public void Update() => On.ScavengerAI.Update.Run(self => { })(this);
   CreatureTemplate.Relationship IUseARelationshipTracker.UpdateDynamicRelationship(RelationshipTracker.DynamicRelationship dRelation) =>
-    HookChain.Of<On.ScavengerAI.orig_IUseARelationshipTracker_UpdateDynamicRelationship>(On.ScavengerAI.IUseARelationshipTracker_UpdateDynamicRelationship,
-      (self, d) => new CreatureTemplate.Relationship(CreatureTemplate.Relationship.Type.Ignores, 0f))(this, dRelation);
+    On.ScavengerAI.IUseARelationshipTracker_UpdateDynamicRelationship.Run((self, d) => new(CreatureTemplate.Relationship.Type.Ignores, 0f))(this, dRelation);
 }
 
 public class FNode {
   public FContainer container;
-  public bool isVisible = true;
+  public bool isVisible;
   public Color color;
   public void MoveBehindOtherNode(FNode node) { }
   public void MoveInFrontOfOtherNode(FNode node) { }
@@ -203,44 +201,42 @@ public class FNode {
 }
 
 public class FContainer : FNode { public void AddChild(FNode node) => node.container = this; }
-public class FFacetRenderLayer { public MeshRenderer _meshRenderer = new MeshRenderer(); }
+public class FFacetRenderLayer { public MeshRenderer _meshRenderer = new(); }
 
 public class FSprite : FNode {
   public FShader shader;
   public FAtlasElement element;
-  public FFacetRenderLayer _renderLayer = new FFacetRenderLayer();
+  public FFacetRenderLayer _renderLayer = new();
 }
 
 public class TriangleMesh : FSprite {
   public Vector2[] vertices;
   public void MoveVertice(int index, Vector2 pos) => vertices[index] = pos;
-  public static TriangleMesh MakeLongMesh(int segments, bool pointyTip, bool customColor, string elementName) =>
-    new TriangleMesh { element = Futile.atlasManager.GetElementWithName(elementName), vertices = new Vector2[segments * 2] };
+  public static TriangleMesh MakeLongMesh(int segments, bool pointyTip, bool customColor, string elementName) => new() { element = Futile.atlasManager.GetElementWithName(elementName), vertices = new Vector2[segments * 2] };
 }
 
 public class FShader {
   public string name;
   public Shader shader;
-  public static FShader CreateShader(string name, Shader shader) => new FShader { name = name, shader = shader };
+  public static FShader CreateShader(string name, Shader shader) => new() { name = name, shader = shader };
 }
 
 public class FAtlasElement { public string name; }
-public class FAtlas { public List<FAtlasElement> elements = new List<FAtlasElement>(); }
+public class FAtlas { public List<FAtlasElement> elements = new(); }
 
 public class FAtlasManager {
-  private Dictionary<string, FAtlasElement> elements = new Dictionary<string, FAtlasElement>();
-  public void AddAtlas(FAtlas atlas) => HookChain.Of<On.FAtlasManager.orig_AddAtlas>(On.FAtlasManager.AddAtlas, (self, a) => {
+  private Dictionary<string, FAtlasElement> elements = new();
+  public void AddAtlas(FAtlas atlas) => On.FAtlasManager.AddAtlas.Run((self, a) => {
     foreach (FAtlasElement element in a.elements) self.elements[element.name] = element;
   })(this, atlas);
-  // The .txt is TexturePacker's JSON: the keys of its "frames" are the element names.
-  public void LoadAtlas(string atlasPath) => AddAtlas(new FAtlas {
+  public void LoadAtlas(string atlasPath) => AddAtlas(new() {
     elements = JObject.Parse(File.ReadAllText(AssetManager.ResolveFilePath(atlasPath + ".txt")))["frames"].Cast<JProperty>().Select(frame => new FAtlasElement { name = frame.Name }).ToList()
   });
   public void LoadImage(string imagePath) {
     if (!File.Exists(AssetManager.ResolveFilePath(imagePath + ".png"))) throw new FileNotFoundException(imagePath);
-    AddAtlas(new FAtlas { elements = { new FAtlasElement { name = imagePath } } });
+    AddAtlas(new() { elements = { new() { name = imagePath } } });
   }
   public FAtlasElement GetElementWithName(string elementName) => elements.TryGetValue(elementName, out FAtlasElement element) ? element : throw new KeyNotFoundException(elementName);
 }
 
-public static class Futile { public static FAtlasManager atlasManager = new FAtlasManager(); }
+public static class Futile { public static FAtlasManager atlasManager = new(); }

@@ -8,24 +8,24 @@ namespace UnityEngine {
   public struct Vector2 {
     public float x, y;
     public Vector2(float x, float y) { this.x = x; this.y = y; }
-    public static Vector2 zero => new Vector2(0, 0);
+    public static Vector2 zero => new(0, 0);
     public Vector2 normalized => x == 0 && y == 0 ? zero : this / (float)Math.Sqrt(x * x + y * y);
-    public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.x + b.x, a.y + b.y);
-    public static Vector2 operator -(Vector2 a, Vector2 b) => new Vector2(a.x - b.x, a.y - b.y);
-    public static Vector2 operator *(Vector2 a, float f) => new Vector2(a.x * f, a.y * f);
+    public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
+    public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
+    public static Vector2 operator *(Vector2 a, float f) => new(a.x * f, a.y * f);
     public static Vector2 operator *(float f, Vector2 a) => a * f;
-    public static Vector2 operator /(Vector2 a, float f) => new Vector2(a.x / f, a.y / f);
+    public static Vector2 operator /(Vector2 a, float f) => new(a.x / f, a.y / f);
     public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp(t, 0, 1);
-    public static Vector2 Perpendicular(Vector2 v) => new Vector2(-v.y, v.x);
+    public static Vector2 Perpendicular(Vector2 v) => new(-v.y, v.x);
   }
 
   public struct Color {
     public float r, g, b;
     public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; }
-    public static Color blue => new Color(0, 0, 1);
-    public static Color cyan => new Color(0, 1, 1);
-    public static Color white => new Color(1, 1, 1);
-    public static Color Lerp(Color a, Color b, float t) => new Color(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t);
+    public static Color blue => new(0, 0, 1);
+    public static Color cyan => new(0, 1, 1);
+    public static Color white => new(1, 1, 1);
+    public static Color Lerp(Color a, Color b, float t) => new(a.r + (b.r - a.r) * t, a.g + (b.g - a.g) * t, a.b + (b.b - a.b) * t);
   }
 
   public static class Mathf {
@@ -49,19 +49,19 @@ namespace UnityEngine {
 
   public class MonoBehaviour : Object { }
 
-  public class MeshRenderer { public Material material = new Material(); }
+  public class MeshRenderer { public Material material = new(); }
 
   public class Material {
-    private Dictionary<string, object> values = new Dictionary<string, object>();
+    private Dictionary<string, object> values = new();
     public void SetTexture(string name, Texture2D value) => values[name] = value;
     public void SetFloat(string name, float value) => values[name] = value;
     public float GetFloat(string name) => (float)values[name];
   }
 
-  // A bundle here is a text file naming its assets, one a line.
+  // A bundle here is a text file naming its assets.
   public class AssetBundle {
     private string[] names;
-    public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new AssetBundle { names = File.ReadAllLines(path) } : null;
+    public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new() { names = File.ReadAllLines(path) } : null;
     public T LoadAsset<T>(string name) where T : Object, new() => names.Contains(name) ? new T { name = name } : null;
   }
 }
