@@ -16,8 +16,8 @@ for (int tick = 0; tick < 3; tick++) {
 }
 Console.WriteLine($"sprites: {sLeaser.sprites.Length}");
 foreach (TriangleMesh wing in sLeaser.sprites.OfType<TriangleMesh>()) {
-  Console.WriteLine($"wing: {wing.shader.name} {(wing.color.r, wing.color.g, wing.color.b)}, vertices {(wing.vertices[0].x, wing.vertices[0].y)} to " +
-    $"{(wing.vertices[^1].x, wing.vertices[^1].y)}, _Magnitude {wing._renderLayer._meshRenderer.material.GetFloat("_Magnitude")}");
+  Console.WriteLine($"wing: {wing.shader.name}, {wing.color}, vertices {wing.vertices[0]} to {wing.vertices[^1]}, " +
+    $"_Magnitude {wing._renderLayer._meshRenderer.material.GetFloat("_Magnitude")}");
 }
 
 public static class Host {

@@ -80,21 +80,17 @@ namespace IL {
     public static event ILContext.Manipulator UpdateAnimation {
       add {
         manipulator = value;
-        new Harmony("IL.Player").Patch(typeof(global::Player).GetMethod("UpdateAnimation"), transpiler: new HarmonyMethod(typeof(Player), nameof(Transpiler)));
+        new Harmony("IL.Player").Patch(typeof(global::Player).GetMethod("UpdateAnimation"), transpiler: new(typeof(Player), nameof(Transpiler)));
       }
       remove { }
     }
 
     private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions) {
-      ILContext il = new();
-      Dictionary<Instruction, CodeInstruction> originals = new();
-      foreach (CodeInstruction original in instructions) {
-        il.Instrs.Add(ILContext.Create(ILContext.cecilCodes[original.opcode.Value], original.operand));
-        originals[il.Instrs.Last()] = original;
-      }
+      List<CodeInstruction> originals = instructions.ToList();
+      List<Instruction> cecil = originals.Select(i => ILContext.Create(ILContext.cecilCodes[i.opcode.Value], i.operand)).ToList();
+      ILContext il = new() { Instrs = cecil.ToList() };
       manipulator(il);
-      return il.Instrs.Select(i => originals.TryGetValue(i, out CodeInstruction original) ? original
-        : i.Operand as CodeInstruction ?? new CodeInstruction(ILContext.emitCodes[i.OpCode.Value], i.Operand)).ToList();
+      return il.Instrs.Select(i => cecil.Contains(i) ? originals[cecil.IndexOf(i)] : i.Operand as CodeInstruction ?? new(ILContext.emitCodes[i.OpCode.Value], i.Operand));
     }
   }
 }
@@ -102,7 +98,7 @@ namespace IL {
 namespace MonoMod.Cil {
   public class ILContext {
     public delegate void Manipulator(ILContext il);
-    internal List<Instruction> Instrs = new();
+    internal List<Instruction> Instrs;
     internal static Dictionary<short, OpCode> cecilCodes = typeof(OpCodes).GetFields().Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
     internal static Dictionary<short, System.Reflection.Emit.OpCode> emitCodes = typeof(System.Reflection.Emit.OpCodes).GetFields()
       .Select(f => (System.Reflection.Emit.OpCode)f.GetValue(null)).ToDictionary(o => o.Value);

@@ -52,24 +52,15 @@ public class World { public RainWorldGame game; }
 
 public class SlugcatStats {
   public Name name;
-  public class Name {
-    private string value;
-    public Name(string value, bool register) { this.value = value; }
+  public record Name(string value, bool register) {
     public override string ToString() => value;
-    public override bool Equals(object obj) => obj is Name other && other.value == value;
-    public override int GetHashCode() => value.GetHashCode();
-    public static bool operator ==(Name a, Name b) => Equals(a, b);
-    public static bool operator !=(Name a, Name b) => !Equals(a, b);
   }
 }
 
 public class CreatureTemplate {
   public Type type;
   public enum Type { BlueLizard, GreenLizard, RedLizard, BlackLizard }
-  public struct Relationship {
-    public Type type;
-    public float intensity;
-    public Relationship(Type type, float intensity) { this.type = type; this.intensity = intensity; }
+  public record struct Relationship(Relationship.Type type, float intensity) {
     public enum Type { Ignores, Eats, Afraid }
   }
 }
@@ -237,6 +228,10 @@ public class FAtlasManager {
     AddAtlas(new() { elements = { new() { name = imagePath } } });
   }
   public FAtlasElement GetElementWithName(string elementName) => elements.TryGetValue(elementName, out FAtlasElement element) ? element : throw new KeyNotFoundException(elementName);
+}
+
+namespace System.Runtime.CompilerServices {
+  internal class IsExternalInit { }
 }
 
 public static class Futile { public static FAtlasManager atlasManager = new(); }

@@ -5,9 +5,7 @@ using System.IO;
 using System.Linq;
 
 namespace UnityEngine {
-  public struct Vector2 {
-    public float x, y;
-    public Vector2(float x, float y) { this.x = x; this.y = y; }
+  public record struct Vector2(float x, float y) {
     public static Vector2 zero => new(0, 0);
     public Vector2 normalized => x == 0 && y == 0 ? zero : this / (float)Math.Sqrt(x * x + y * y);
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
@@ -17,11 +15,10 @@ namespace UnityEngine {
     public static Vector2 operator /(Vector2 a, float f) => new(a.x / f, a.y / f);
     public static Vector2 Lerp(Vector2 a, Vector2 b, float t) => a + (b - a) * Mathf.Clamp(t, 0, 1);
     public static Vector2 Perpendicular(Vector2 v) => new(-v.y, v.x);
+    public override string ToString() => $"({x}, {y})";
   }
 
-  public struct Color {
-    public float r, g, b;
-    public Color(float r, float g, float b) { this.r = r; this.g = g; this.b = b; }
+  public record struct Color(float r, float g, float b) {
     public static Color blue => new(0, 0, 1);
     public static Color cyan => new(0, 1, 1);
     public static Color white => new(1, 1, 1);
@@ -42,13 +39,9 @@ namespace UnityEngine {
   }
 
   public class Object { public string name; }
-
   public class Shader : Object { }
-
   public class Texture2D : Object { }
-
   public class MonoBehaviour : Object { }
-
   public class MeshRenderer { public Material material = new(); }
 
   public class Material {

@@ -4,23 +4,23 @@ using Xunit;
 using static CreatureTemplate.Relationship.Type;
 using static CreatureTemplate.Type;
 
-// Through the example's host; the mods are initialised twice, and the hooks must go in once.
+// Through the example's host, which has the mods initialised; here they are initialised again, as on a reload.
 public class MorskeTests {
   const string Blood = "MorskePrudzenja_Player<svB>{\"datas\":{\"0\":{\"isBlood\":true,\"colorStr\":\"FF8000\"}}}";
   static readonly Color orange = RWCustom.Custom.hexToColor("FF8000");
-  static readonly RelationshipTracker.DynamicRelationship blood;
+  static readonly RelationshipTracker.DynamicRelationship blood, plain;
 
   static MorskeTests() {
     File.WriteAllText(AppContext.BaseDirectory + "mod/atlas-Morske/test.txt", "{\"frames\":{\"Head\":{}}}");
     Host.Load();
     Host.rainWorld.OnModsInit();
     blood = Host.Sees(Host.Spawn(Blood).player);
+    plain = Host.Sees(Host.Spawn("").player);
   }
 
-  // The creature's relationship to a blood Morske that it has seen so many times.
-  static CreatureTemplate.Relationship Sees(IUseARelationshipTracker ai, int times = 1) {
-    for (int i = 1; i < times; i++) ai.UpdateDynamicRelationship(blood);
-    return ai.UpdateDynamicRelationship(blood);
+  static CreatureTemplate.Relationship Sees(IUseARelationshipTracker ai, RelationshipTracker.DynamicRelationship seen, int times = 1) {
+    for (int i = 1; i < times; i++) ai.UpdateDynamicRelationship(seen);
+    return ai.UpdateDynamicRelationship(seen);
   }
 
   [Fact]
@@ -66,23 +66,23 @@ public class MorskeTests {
   [Fact]
   public void LizardsFearABloodMorskeUntilUsedToIt() {
     IUseARelationshipTracker blue = Host.Lizard(BlueLizard);
-    Assert.Equal(new(Afraid, 0.8f), Sees(blue));
-    Assert.Equal(new(Afraid, 0), Sees(blue, 699));
-    Assert.Equal(new(Eats, 1), Sees(blue));
-    Assert.Equal(new(Ignores, 0), Sees(Host.Lizard(GreenLizard)));
-    Assert.Equal(new(Eats, 1), Sees(Host.Lizard(RedLizard)));
-    Assert.Equal(new(Eats, 1), ((IUseARelationshipTracker)Host.Lizard(BlueLizard)).UpdateDynamicRelationship(Host.Sees(Host.Spawn("").player)));
+    Assert.Equal(new(Afraid, 0.8f), Sees(blue, blood));
+    Assert.Equal(new(Afraid, 0), Sees(blue, blood, 699));
+    Assert.Equal(new(Eats, 1), Sees(blue, blood));
+    Assert.Equal(new(Ignores, 0), Sees(Host.Lizard(GreenLizard), blood));
+    Assert.Equal(new(Eats, 1), Sees(Host.Lizard(RedLizard), blood));
+    Assert.Equal(new(Eats, 1), Sees(Host.Lizard(BlueLizard), plain));
   }
 
   [Fact]
   public void ScavengersFearABloodMorskeUntilUsedToItAndForgetUnseen() {
     ScavengerAI scavenger = new(new AbstractCreature(), null);
-    Assert.Equal(new(Afraid, 0.6f), Sees(scavenger));
+    Assert.Equal(new(Afraid, 0.6f), Sees(scavenger, blood));
     Assert.Equal(ScavengerAI.ViolenceType.NonLethal, ((ScavengerAI.ScavengerTrackState)blood.state).taggedViolenceType);
-    Sees(scavenger, 999);
+    Sees(scavenger, blood, 999);
     for (int i = 1; i < 800; i++) scavenger.Update();
-    Assert.Equal(new(Ignores, 0), Sees(scavenger));
+    Assert.Equal(new(Ignores, 0), Sees(scavenger, blood));
     scavenger.Update();
-    Assert.Equal(Afraid, Sees(scavenger).type);
+    Assert.Equal(Afraid, Sees(scavenger, blood).type);
   }
 }
