@@ -1,5 +1,4 @@
-// The host's part, as BepInEx and the game do it: enables the plug-in, initialises the mods and plays a short story
-// session. Arguments: [save file] [slugcat]; see README.md.
+// The host's part, as BepInEx and the game do it: enables the plug-in, initialises the mods, plays a short session.
 using Newtonsoft.Json.Linq;
 using UnityEngine;
 
@@ -12,7 +11,7 @@ for (int tick = 0; tick < 3; tick++) {
   Host.Tick(player, rCam, sLeaser);
   scavenger.Update();
   Console.WriteLine($"swim speed {player.swimSpeed}; blue lizard, green lizard, scavenger: " +
-    string.Join(", ", creatures.Select(ai => ai.UpdateDynamicRelationship(Host.Sees(player))).Select(r => $"{r.type} {r.intensity}")));
+    string.Join(", ", creatures.Select(ai => ai.UpdateDynamicRelationship(Host.Sees(player)))));
 }
 Console.WriteLine($"sprites: {sLeaser.sprites.Length}");
 foreach (TriangleMesh wing in sLeaser.sprites.OfType<TriangleMesh>()) {
@@ -30,17 +29,16 @@ public static class Host {
     rainWorld.OnModsInit();
   }
 
-  // A player of a story session with that save, its graphics drawn through a room camera.
+  // Its graphics drawn through a room camera.
   public static (Player player, RoomCamera rCam, RoomCamera.SpriteLeaser sLeaser) Spawn(string save, string slugcat = "Morske", int playerNumber = 0) {
     RoomCamera rCam = new() { game = new() { rainWorld = rainWorld, GetStorySession = new() { saveState = new() { unrecognizedSaveStrings = save.Split("<svA>").ToList() } } } };
     World world = new() { game = rCam.game };
-    Player player = new(new() { world = world, state = new PlayerState { playerNumber = playerNumber, slugcatCharacter = new(slugcat, false) } }, world);
+    Player player = new(new() { world = world, state = new() { playerNumber = playerNumber, slugcatCharacter = new(slugcat, false) } }, world);
     RoomCamera.SpriteLeaser sLeaser = new();
     new PlayerGraphics(player).InitiateSprites(sLeaser, rCam);
     return (player, rCam, sLeaser);
   }
 
-  // The body moves; the player and its graphics update, then are drawn.
   public static void Tick(Player player, RoomCamera rCam, RoomCamera.SpriteLeaser sLeaser) {
     foreach (BodyChunk chunk in player.bodyChunks) chunk.pos += new Vector2(3, 1);
     player.Update(false);

@@ -3,9 +3,6 @@
 using HarmonyLib;
 using Mono.Cecil.Cil;
 using MonoMod.Cil;
-using System;
-using System.Collections.Generic;
-using System.Linq;
 using System.Linq.Expressions;
 using System.Reflection;
 using UnityEngine;
@@ -111,19 +108,17 @@ namespace MonoMod.Cil {
     }
   }
 
-  public enum MoveType { Before, After }
+  public enum MoveType { After }
 
-  public class ILCursor {
-    private ILContext context;
+  public class ILCursor(ILContext context) {
     private int index;
-    public ILCursor(ILContext context) { this.context = context; }
     public Instruction Prev => context.Instrs[index - 1];
     public ILCursor GotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates) => TryGotoNext(moveType, predicates) ? this : throw new KeyNotFoundException();
 
     public bool TryGotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates) {
       for (int i = index; i + predicates.Length <= context.Instrs.Count; i++) {
         if (predicates.Select((predicate, j) => predicate(context.Instrs[i + j])).All(match => match)) {
-          index = moveType == MoveType.After ? i + predicates.Length : i;
+          index = i + predicates.Length;
           return true;
         }
       }
@@ -135,7 +130,9 @@ namespace MonoMod.Cil {
   }
 
   public static class ILPatternMatchingExt {
-    public static bool MatchLdsfld<T>(this Instruction instr, string name) => instr.OpCode == OpCodes.Ldsfld && instr.Operand is FieldInfo field && field.DeclaringType == typeof(T) && field.Name == name;
-    public static bool MatchCall<T>(this Instruction instr, string name) => instr.OpCode == OpCodes.Call && instr.Operand is MethodBase method && method.DeclaringType == typeof(T) && method.Name == name;
+    public static bool MatchLdsfld<T>(this Instruction instr, string name) => instr.Match<T>(OpCodes.Ldsfld, name);
+    public static bool MatchCall<T>(this Instruction instr, string name) => instr.Match<T>(OpCodes.Call, name);
+    private static bool Match<T>(this Instruction instr, OpCode opcode, string name) =>
+      instr.OpCode == opcode && instr.Operand is MemberInfo member && member.DeclaringType == typeof(T) && member.Name == name;
   }
 }

@@ -3,10 +3,6 @@
 using MoreSlugcats;
 using Newtonsoft.Json.Linq;
 using RWCustom;
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 using System.Runtime.CompilerServices;
 using UnityEngine;
 
@@ -52,7 +48,7 @@ public class World { public RainWorldGame game; }
 
 public class SlugcatStats {
   public Name name;
-  public record Name(string value, bool register) {
+  public record struct Name(string value, bool register) {
     public override string ToString() => value;
   }
 }
@@ -66,7 +62,7 @@ public class CreatureTemplate {
 }
 
 public class PlayerState { public int playerNumber; public SlugcatStats.Name slugcatCharacter; }
-public class AbstractCreature { public World world; public CreatureTemplate creatureTemplate; public object state; public PhysicalObject realizedCreature; }
+public class AbstractCreature { public World world; public CreatureTemplate creatureTemplate; public PlayerState state; public PhysicalObject realizedCreature; }
 public class BodyChunk { public Vector2 pos, vel; }
 
 public class PhysicalObject {
@@ -82,7 +78,7 @@ public class Player : PhysicalObject {
   public BodyModeIndex bodyMode;
   public int flipDirection;
   public float swimSpeed, rollSpeed;
-  public PlayerState playerState => abstractCreature.state as PlayerState;
+  public PlayerState playerState => abstractCreature.state;
   public bool isRivulet => slugcatStats.name == MoreSlugcatsEnums.SlugcatStatsName.Rivulet;
 
   public Player(AbstractCreature abstractCreature, World world) => On.Player.ctor.Run((self, creature, w) => {
@@ -112,9 +108,7 @@ public class GenericBodyPart {
     pos = lastPos = connection.pos;
   }
   public void Update() => lastPos = pos;
-  public void ConnectToPoint(Vector2 pnt, float connectionRad, bool push, float elasticMovement, Vector2 hostVel, float adaptVel, float exaggerateVel) {
-    if (Custom.Dist(pos, pnt) > connectionRad) pos = pnt + Custom.DirVec(pnt, pos) * connectionRad;
-  }
+  public void ConnectToPoint(Vector2 pnt, float connectionRad, bool push, float elasticMovement, Vector2 hostVel, float adaptVel, float exaggerateVel) => pos = pnt;
 }
 
 public class PlayerGraphics {
@@ -228,10 +222,6 @@ public class FAtlasManager {
     AddAtlas(new() { elements = { new() { name = imagePath } } });
   }
   public FAtlasElement GetElementWithName(string elementName) => elements.TryGetValue(elementName, out FAtlasElement element) ? element : throw new KeyNotFoundException(elementName);
-}
-
-namespace System.Runtime.CompilerServices {
-  internal class IsExternalInit { }
 }
 
 public static class Futile { public static FAtlasManager atlasManager = new(); }

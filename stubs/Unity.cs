@@ -1,8 +1,4 @@
 // Stand-in for Unity (UnityEngine) and BepInEx: only the members that the mod and the example call.
-using System;
-using System.Collections.Generic;
-using System.IO;
-using System.Linq;
 
 namespace UnityEngine {
   public record struct Vector2(float x, float y) {

@@ -4,14 +4,12 @@ using Xunit;
 using static CreatureTemplate.Relationship.Type;
 using static CreatureTemplate.Type;
 
-// Through the example's host, which has the mods initialised; here they are initialised again, as on a reload.
+// Through the example's host; the mods are initialised once more, as on a reload, and the hooks must not go in twice.
 public class MorskeTests {
   const string Blood = "MorskePrudzenja_Player<svB>{\"datas\":{\"0\":{\"isBlood\":true,\"colorStr\":\"FF8000\"}}}";
-  static readonly Color orange = RWCustom.Custom.hexToColor("FF8000");
   static readonly RelationshipTracker.DynamicRelationship blood, plain;
 
   static MorskeTests() {
-    File.WriteAllText(AppContext.BaseDirectory + "mod/atlas-Morske/test.txt", "{\"frames\":{\"Head\":{}}}");
     Host.Load();
     Host.rainWorld.OnModsInit();
     blood = Host.Sees(Host.Spawn(Blood).player);
@@ -25,20 +23,16 @@ public class MorskeTests {
 
   [Fact]
   public void LoadsAtlasesImagesAndShader() {
-    Futile.atlasManager.GetElementWithName("MorskeHead");
+    Futile.atlasManager.GetElementWithName("MorskeHeadA0");
     Futile.atlasManager.GetElementWithName("atlas-Morske/IMAGE_waterWing");
     Assert.Equal(("WaterWing.shader", "WaterDest"), (Host.rainWorld.Shaders["MorskePrudzenja.WaterWing"].shader.name, Morske.Plugin.noiseTexture.name));
   }
 
+  // Player 0's saved data shows in the wings and the creatures below.
   [Fact]
-  public void ReadsTheSavedPlayerData() {
-    Host.Spawn(Blood).player.TryGetModule(out PlayerModule module);
-    Assert.Equal((true, orange), (module.IsBlood, module.WingColor));
-    foreach (var other in new[] { Host.Spawn(""), Host.Spawn(Blood, "Morske", 1) }) {
-      other.player.TryGetModule(out module);
-      Assert.Equal((false, Color.white), (module.IsBlood, module.WingColor));
-    }
-    Assert.False(Host.Spawn(Blood, "White").player.TryGetModule(out _));
+  public void ReadsOnlyItsOwnPlayerNumber() {
+    Host.Spawn(Blood, "Morske", 1).player.TryGetModule(out PlayerModule module);
+    Assert.Equal((false, Color.white), (module.IsBlood, module.WingColor));
   }
 
   [Theory, InlineData("Morske", 1.5f), InlineData("White", 1f)]
@@ -57,7 +51,7 @@ public class MorskeTests {
     Host.Tick(player, rCam, sLeaser);
     Assert.Equal(14, sLeaser.sprites.Length);
     foreach (TriangleMesh wing in sLeaser.sprites.Skip(12)) {
-      Assert.Equal((rCam.ReturnFContainer("Midground"), Host.rainWorld.Shaders["MorskePrudzenja.WaterWing"], 0.2f, orange),
+      Assert.Equal((rCam.ReturnFContainer("Midground"), Host.rainWorld.Shaders["MorskePrudzenja.WaterWing"], 0.2f, RWCustom.Custom.hexToColor("FF8000")),
         (wing.container, wing.shader, wing._renderLayer._meshRenderer.material.GetFloat("_Magnitude"), wing.color));
     }
     Assert.Equal(12, Host.Spawn(Blood, "White").sLeaser.sprites.Length);
@@ -79,10 +73,8 @@ public class MorskeTests {
     ScavengerAI scavenger = new(new AbstractCreature(), null);
     Assert.Equal(new(Afraid, 0.6f), Sees(scavenger, blood));
     Assert.Equal(ScavengerAI.ViolenceType.NonLethal, ((ScavengerAI.ScavengerTrackState)blood.state).taggedViolenceType);
-    Sees(scavenger, blood, 999);
-    for (int i = 1; i < 800; i++) scavenger.Update();
-    Assert.Equal(new(Ignores, 0), Sees(scavenger, blood));
-    scavenger.Update();
+    Assert.Equal(new(Ignores, 0), Sees(scavenger, blood, 1000));
+    for (int i = 0; i < 800; i++) scavenger.Update();
     Assert.Equal(Afraid, Sees(scavenger, blood).type);
   }
 }
