@@ -5,7 +5,6 @@ using Mono.Cecil.Cil;
 using MonoMod.Cil;
 using System.Linq.Expressions;
 using System.Reflection;
-using UnityEngine;
 
 public class Hook<T> where T : Delegate {
   internal Delegate hooks;
@@ -55,18 +54,19 @@ namespace On {
     public static Hook<orig_AddToContainer> AddToContainer;
   }
 
-  public static class LizardAI {
-    public delegate CreatureTemplate.Relationship orig_IUseARelationshipTracker_UpdateDynamicRelationship(global::LizardAI self, RelationshipTracker.DynamicRelationship dRelation);
+  // The same hook of each AI class.
+  public class RelationshipTrackerUser<AI> {
+    public delegate CreatureTemplate.Relationship orig_IUseARelationshipTracker_UpdateDynamicRelationship(AI self, RelationshipTracker.DynamicRelationship dRelation);
     public static Hook<orig_IUseARelationshipTracker_UpdateDynamicRelationship> IUseARelationshipTracker_UpdateDynamicRelationship;
   }
 
-  public static class ScavengerAI {
+  public class LizardAI : RelationshipTrackerUser<global::LizardAI> { }
+
+  public class ScavengerAI : RelationshipTrackerUser<global::ScavengerAI> {
     public delegate void orig_ctor(global::ScavengerAI self, AbstractCreature creature, World world);
     public delegate void orig_Update(global::ScavengerAI self);
-    public delegate CreatureTemplate.Relationship orig_IUseARelationshipTracker_UpdateDynamicRelationship(global::ScavengerAI self, RelationshipTracker.DynamicRelationship dRelation);
     public static Hook<orig_ctor> ctor;
     public static Hook<orig_Update> Update;
-    public static Hook<orig_IUseARelationshipTracker_UpdateDynamicRelationship> IUseARelationshipTracker_UpdateDynamicRelationship;
   }
 }
 

@@ -4,7 +4,6 @@ using MoreSlugcats;
 using Newtonsoft.Json.Linq;
 using RWCustom;
 using System.Runtime.CompilerServices;
-using UnityEngine;
 
 namespace RWCustom {
   public static class Custom {
@@ -142,8 +141,7 @@ public class PlayerGraphics {
 
 public class RoomCamera {
   public RainWorldGame game;
-  private Dictionary<string, FContainer> containers = new();
-  public FContainer ReturnFContainer(string layerName) => containers.TryGetValue(layerName, out FContainer container) ? container : containers[layerName] = new();
+  public FContainer ReturnFContainer(string layerName) => new() { name = layerName };
   public class SpriteLeaser { public FSprite[] sprites; }
 }
 
@@ -185,7 +183,10 @@ public class FNode {
   public void MoveToFront() { }
 }
 
-public class FContainer : FNode { public void AddChild(FNode node) => node.container = this; }
+public class FContainer : FNode {
+  public string name;
+  public void AddChild(FNode node) => node.container = this;
+}
 public class FFacetRenderLayer { public MeshRenderer _meshRenderer = new(); }
 
 public class FSprite : FNode {

@@ -1,4 +1,5 @@
 // Stand-in for Unity (UnityEngine) and BepInEx: only the members that the mod and the example call.
+global using UnityEngine;
 
 namespace UnityEngine {
   public record struct Vector2(float x, float y) {

@@ -1,10 +1,9 @@
-using Morske.Hooks;
 using UnityEngine;
 using Xunit;
 using static CreatureTemplate.Relationship.Type;
 using static CreatureTemplate.Type;
 
-// Through the example's host; the mods are initialised once more, as on a reload, and the hooks must not go in twice.
+// Through the example's host; the mods are initialised twice, and the hooks must go in once.
 public class MorskeTests {
   const string Blood = "MorskePrudzenja_Player<svB>{\"datas\":{\"0\":{\"isBlood\":true,\"colorStr\":\"FF8000\"}}}";
   static readonly RelationshipTracker.DynamicRelationship blood, plain;
@@ -31,8 +30,9 @@ public class MorskeTests {
   // Player 0's saved data shows in the wings and the creatures below.
   [Fact]
   public void ReadsOnlyItsOwnPlayerNumber() {
-    Host.Spawn(Blood, "Morske", 1).player.TryGetModule(out PlayerModule module);
-    Assert.Equal((false, Color.white), (module.IsBlood, module.WingColor));
+    var (player, rCam, sLeaser) = Host.Spawn(Blood, "Morske", 1);
+    Host.Tick(player, rCam, sLeaser);
+    Assert.Equal((Color.white, new(Eats, 1)), (sLeaser.sprites[12].color, Sees(Host.Lizard(BlueLizard), Host.Sees(player))));
   }
 
   [Theory, InlineData("Morske", 1.5f), InlineData("White", 1f)]
@@ -51,8 +51,8 @@ public class MorskeTests {
     Host.Tick(player, rCam, sLeaser);
     Assert.Equal(14, sLeaser.sprites.Length);
     foreach (TriangleMesh wing in sLeaser.sprites.Skip(12)) {
-      Assert.Equal((rCam.ReturnFContainer("Midground"), Host.rainWorld.Shaders["MorskePrudzenja.WaterWing"], 0.2f, RWCustom.Custom.hexToColor("FF8000")),
-        (wing.container, wing.shader, wing._renderLayer._meshRenderer.material.GetFloat("_Magnitude"), wing.color));
+      Assert.Equal(("Midground", Host.rainWorld.Shaders["MorskePrudzenja.WaterWing"], 0.2f, RWCustom.Custom.hexToColor("FF8000")),
+        (wing.container.name, wing.shader, wing._renderLayer._meshRenderer.material.GetFloat("_Magnitude"), wing.color));
     }
     Assert.Equal(12, Host.Spawn(Blood, "White").sLeaser.sprites.Length);
   }
