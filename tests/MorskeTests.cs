@@ -9,10 +9,10 @@ public class MorskeTests {
   static readonly RelationshipTracker.DynamicRelationship blood, plain;
 
   static MorskeTests() {
-    Host.Load();
-    Host.rainWorld.OnModsInit();
-    blood = Host.Sees(Host.Spawn(Blood).player);
-    plain = Host.Sees(Host.Spawn("").player);
+    Session.Load();
+    Session.rainWorld.OnModsInit();
+    blood = new Session(Blood).Seen();
+    plain = new Session("").Seen();
   }
 
   static CreatureTemplate.Relationship Sees(IUseARelationshipTracker ai, RelationshipTracker.DynamicRelationship seen, int times = 1) {
@@ -24,20 +24,20 @@ public class MorskeTests {
   public void LoadsAtlasesImagesAndShader() {
     Futile.atlasManager.GetElementWithName("MorskeHeadA0");
     Futile.atlasManager.GetElementWithName("atlas-Morske/IMAGE_waterWing");
-    Assert.Equal(("WaterWing.shader", "WaterDest"), (Host.rainWorld.Shaders["MorskePrudzenja.WaterWing"].shader.name, Morske.Plugin.noiseTexture.name));
+    Assert.Equal(("WaterWing.shader", "WaterDest"), (Session.rainWorld.Shaders["MorskePrudzenja.WaterWing"].shader.name, Morske.Plugin.noiseTexture.name));
   }
 
   // Player 0's saved data shows in the wings and the creatures below.
   [Fact]
   public void ReadsOnlyItsOwnPlayerNumber() {
-    var (player, rCam, sLeaser) = Host.Spawn(Blood, "Morske", 1);
-    Host.Tick(player, rCam, sLeaser);
-    Assert.Equal((Color.white, new(Eats, 1)), (sLeaser.sprites[12].color, Sees(Host.Lizard(BlueLizard), Host.Sees(player))));
+    Session other = new(Blood, "Morske", 1);
+    other.Tick();
+    Assert.Equal((Color.white, new(Eats, 1)), (other.sLeaser.sprites[12].color, Sees(Session.Lizard(BlueLizard), other.Seen())));
   }
 
   [Theory, InlineData("Morske", 1.5f), InlineData("White", 1f)]
   public void SwimsLikeRivuletButDoesNotRollLikeIt(string slugcat, float swimSpeed) {
-    Player player = Host.Spawn("", slugcat).player;
+    Player player = new Session("", slugcat).player;
     player.animation = Player.AnimationIndex.DeepSwim;
     player.Update(false);
     player.animation = Player.AnimationIndex.Roll;
@@ -47,25 +47,25 @@ public class MorskeTests {
 
   [Fact]
   public void DrawsWaterWings() {
-    var (player, rCam, sLeaser) = Host.Spawn(Blood);
-    Host.Tick(player, rCam, sLeaser);
-    Assert.Equal(14, sLeaser.sprites.Length);
-    foreach (TriangleMesh wing in sLeaser.sprites.Skip(12)) {
-      Assert.Equal(("Midground", Host.rainWorld.Shaders["MorskePrudzenja.WaterWing"], 0.2f, RWCustom.Custom.hexToColor("FF8000")),
+    Session morske = new(Blood);
+    morske.Tick();
+    Assert.Equal(14, morske.sLeaser.sprites.Length);
+    foreach (TriangleMesh wing in morske.sLeaser.sprites.Skip(12)) {
+      Assert.Equal(("Midground", Session.rainWorld.Shaders["MorskePrudzenja.WaterWing"], 0.2f, RWCustom.Custom.hexToColor("FF8000")),
         (wing.container.name, wing.shader, wing._renderLayer._meshRenderer.material.GetFloat("_Magnitude"), wing.color));
     }
-    Assert.Equal(12, Host.Spawn(Blood, "White").sLeaser.sprites.Length);
+    Assert.Equal(12, new Session(Blood, "White").sLeaser.sprites.Length);
   }
 
   [Fact]
   public void LizardsFearABloodMorskeUntilUsedToIt() {
-    IUseARelationshipTracker blue = Host.Lizard(BlueLizard);
+    IUseARelationshipTracker blue = Session.Lizard(BlueLizard);
     Assert.Equal(new(Afraid, 0.8f), Sees(blue, blood));
     Assert.Equal(new(Afraid, 0), Sees(blue, blood, 699));
     Assert.Equal(new(Eats, 1), Sees(blue, blood));
-    Assert.Equal(new(Ignores, 0), Sees(Host.Lizard(GreenLizard), blood));
-    Assert.Equal(new(Eats, 1), Sees(Host.Lizard(RedLizard), blood));
-    Assert.Equal(new(Eats, 1), Sees(Host.Lizard(BlueLizard), plain));
+    Assert.Equal(new(Ignores, 0), Sees(Session.Lizard(GreenLizard), blood));
+    Assert.Equal(new(Eats, 1), Sees(Session.Lizard(RedLizard), blood));
+    Assert.Equal(new(Eats, 1), Sees(Session.Lizard(BlueLizard), plain));
   }
 
   [Fact]
