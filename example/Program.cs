@@ -18,7 +18,7 @@ foreach (TriangleMesh wing in morske.sLeaser.sprites.OfType<TriangleMesh>()) {
     $"_Magnitude {wing._renderLayer._meshRenderer.material.GetFloat("_Magnitude")}");
 }
 
-// A player of a story session with that save, its graphics drawn through a room camera; public for the tests.
+// A player of a story session with that save, drawn through a room camera.
 public class Session {
   public static RainWorld rainWorld = new();
   public Player player;
@@ -46,7 +46,6 @@ public class Session {
     player.graphicsModule.DrawSprites(sLeaser, rCam, 1, default);
   }
 
-  // What a creature's tracker holds of the player that it sees.
   public RelationshipTracker.DynamicRelationship Seen() => new() { trackerRep = new() { representedCreature = player.abstractCreature }, state = new ScavengerAI.ScavengerTrackState() };
 
   public static LizardAI Lizard(CreatureTemplate.Type type) => new() { creature = new() { creatureTemplate = new() { type = type } } };

@@ -1,5 +1,4 @@
-// Stand-in for MonoMod's HookGen (the On. and IL. members that the mod hooks) and MonoMod.Cil. IL.Player.UpdateAnimation
-// edits Player.UpdateAnimation with a Lib.Harmony transpiler; the manipulator sees Harmony's instructions as Mono.Cecil's.
+// Stand-in for MonoMod's HookGen (the On. and IL. members that the mod hooks) and MonoMod.Cil, on Lib.Harmony.
 using HarmonyLib;
 using Mono.Cecil.Cil;
 using MonoMod.Cil;
@@ -13,7 +12,7 @@ public class Hook<T> where T : Delegate {
 }
 
 internal static class HookChain {
-  // The body as orig inside every hook, the last added outermost.
+  // A hooked method's body as orig inside its hooks, the last added outermost.
   public static T Run<T>(this Hook<T> hook, T orig) where T : Delegate {
     ParameterExpression[] parameters = typeof(T).GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
     foreach (Delegate added in hook?.hooks?.GetInvocationList() ?? new Delegate[0]) {

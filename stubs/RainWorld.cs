@@ -1,5 +1,4 @@
-// Stand-in for Rain World (with RWCustom and MoreSlugcats) and its Futile renderer: only the members that the mod and
-// the example call. A hooked method runs its body as orig inside the hooks of its On. field.
+// Stand-in for Rain World, its RWCustom and MoreSlugcats parts and its Futile renderer: the members that are called.
 using MoreSlugcats;
 using Newtonsoft.Json.Linq;
 using RWCustom;

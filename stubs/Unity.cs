@@ -1,4 +1,4 @@
-// Stand-in for Unity (UnityEngine) and BepInEx: only the members that the mod and the example call.
+// Stand-in for Unity (UnityEngine) and BepInEx: the members that are called.
 global using UnityEngine;
 
 namespace UnityEngine {

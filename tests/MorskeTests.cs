@@ -27,7 +27,6 @@ public class MorskeTests {
     Assert.Equal(("WaterWing.shader", "WaterDest"), (Session.rainWorld.Shaders["MorskePrudzenja.WaterWing"].shader.name, Morske.Plugin.noiseTexture.name));
   }
 
-  // Player 0's saved data shows in the wings and the creatures below.
   [Fact]
   public void ReadsOnlyItsOwnPlayerNumber() {
     Session other = new(Blood, "Morske", 1);
