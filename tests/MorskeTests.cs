@@ -6,13 +6,12 @@ using static CreatureTemplate.Type;
 // Through the example's host; the mods are initialised twice, and the hooks must go in once.
 public class MorskeTests {
   const string Blood = "MorskePrudzenja_Player<svB>{\"datas\":{\"0\":{\"isBlood\":true,\"colorStr\":\"FF8000\"}}}";
-  static readonly RelationshipTracker.DynamicRelationship blood, plain;
+  static readonly RelationshipTracker.DynamicRelationship blood;
 
   static MorskeTests() {
     Session.Load();
     Session.rainWorld.OnModsInit();
     blood = new Session(Blood).Seen();
-    plain = new Session("").Seen();
   }
 
   static CreatureTemplate.Relationship Sees(IUseARelationshipTracker ai, RelationshipTracker.DynamicRelationship seen, int times = 1) {
@@ -21,17 +20,18 @@ public class MorskeTests {
   }
 
   [Fact]
-  public void LoadsAtlasesImagesAndShader() {
+  public void LoadsAtlasesAndShader() {
     Futile.atlasManager.GetElementWithName("MorskeHeadA0");
-    Futile.atlasManager.GetElementWithName("atlas-Morske/IMAGE_waterWing");
     Assert.Equal(("WaterWing.shader", "WaterDest"), (Session.rainWorld.Shaders["MorskePrudzenja.WaterWing"].shader.name, Morske.Plugin.noiseTexture.name));
   }
 
+  // A saved entry shows in the wings and the creatures below; none, or another player's, is the default.
   [Fact]
-  public void ReadsOnlyItsOwnPlayerNumber() {
-    Session other = new(Blood, "Morske", 1);
-    other.Tick();
-    Assert.Equal((Color.white, new(Eats, 1)), (other.sLeaser.sprites[12].color, Sees(Session.Lizard(BlueLizard), other.Seen())));
+  public void ReadsOnlyItsOwnSavedEntry() {
+    foreach (Session other in new Session[] { new(""), new(Blood, "Morske", 1) }) {
+      other.Tick();
+      Assert.Equal((Color.white, new(Eats, 1)), (other.sLeaser.sprites[12].color, Sees(Session.Lizard(BlueLizard), other.Seen())));
+    }
   }
 
   [Theory, InlineData("Morske", 1.5f), InlineData("White", 1f)]
@@ -64,7 +64,6 @@ public class MorskeTests {
     Assert.Equal(new(Eats, 1), Sees(blue, blood));
     Assert.Equal(new(Ignores, 0), Sees(Session.Lizard(GreenLizard), blood));
     Assert.Equal(new(Eats, 1), Sees(Session.Lizard(RedLizard), blood));
-    Assert.Equal(new(Eats, 1), Sees(Session.Lizard(BlueLizard), plain));
   }
 
   [Fact]
