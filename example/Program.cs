@@ -38,7 +38,6 @@ public class Session {
     new PlayerGraphics(player).InitiateSprites(sLeaser, rCam);
   }
 
-  // The body moves; the player and its graphics update, then are drawn.
   public void Tick() {
     foreach (BodyChunk chunk in player.bodyChunks) chunk.pos += new UnityEngine.Vector2(3, 1);
     player.Update(false);

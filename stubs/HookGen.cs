@@ -23,6 +23,16 @@ internal static class HookChain {
 }
 
 namespace On {
+  // The hooks that several classes have alike.
+  public class Hooks<T> {
+    public delegate void orig_ctor(T self, AbstractCreature abstractCreature, World world);
+    public delegate void orig_Update(T self);
+    public delegate CreatureTemplate.Relationship orig_IUseARelationshipTracker_UpdateDynamicRelationship(T self, RelationshipTracker.DynamicRelationship dRelation);
+    public static Hook<orig_ctor> ctor;
+    public static Hook<orig_Update> Update;
+    public static Hook<orig_IUseARelationshipTracker_UpdateDynamicRelationship> IUseARelationshipTracker_UpdateDynamicRelationship;
+  }
+
   public static class RainWorld {
     public delegate void orig_OnModsInit(global::RainWorld self);
     public static Hook<orig_OnModsInit> OnModsInit;
@@ -33,40 +43,24 @@ namespace On {
     public static Hook<orig_AddAtlas> AddAtlas;
   }
 
-  public static class Player {
-    public delegate void orig_ctor(global::Player self, AbstractCreature abstractCreature, World world);
-    public delegate void orig_Update(global::Player self, bool eu);
-    public static Hook<orig_ctor> ctor;
-    public static Hook<orig_Update> Update;
+  public class Player : Hooks<global::Player> {
+    public new delegate void orig_Update(global::Player self, bool eu);
+    public static new Hook<orig_Update> Update;
   }
 
-  public static class PlayerGraphics {
-    public delegate void orig_ctor(global::PlayerGraphics self, PhysicalObject ow);
+  public class PlayerGraphics : Hooks<global::PlayerGraphics> {
+    public new delegate void orig_ctor(global::PlayerGraphics self, PhysicalObject ow);
     public delegate void orig_InitiateSprites(global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam);
     public delegate void orig_DrawSprites(global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, float timeStacker, Vector2 camPos);
-    public delegate void orig_Update(global::PlayerGraphics self);
     public delegate void orig_AddToContainer(global::PlayerGraphics self, RoomCamera.SpriteLeaser sLeaser, RoomCamera rCam, FContainer newContatiner);
-    public static Hook<orig_ctor> ctor;
+    public static new Hook<orig_ctor> ctor;
     public static Hook<orig_InitiateSprites> InitiateSprites;
     public static Hook<orig_DrawSprites> DrawSprites;
-    public static Hook<orig_Update> Update;
     public static Hook<orig_AddToContainer> AddToContainer;
   }
 
-  // The same hook of each AI class.
-  public class RelationshipTrackerUser<AI> {
-    public delegate CreatureTemplate.Relationship orig_IUseARelationshipTracker_UpdateDynamicRelationship(AI self, RelationshipTracker.DynamicRelationship dRelation);
-    public static Hook<orig_IUseARelationshipTracker_UpdateDynamicRelationship> IUseARelationshipTracker_UpdateDynamicRelationship;
-  }
-
-  public class LizardAI : RelationshipTrackerUser<global::LizardAI> { }
-
-  public class ScavengerAI : RelationshipTrackerUser<global::ScavengerAI> {
-    public delegate void orig_ctor(global::ScavengerAI self, AbstractCreature creature, World world);
-    public delegate void orig_Update(global::ScavengerAI self);
-    public static Hook<orig_ctor> ctor;
-    public static Hook<orig_Update> Update;
-  }
+  public class LizardAI : Hooks<global::LizardAI> { }
+  public class ScavengerAI : Hooks<global::ScavengerAI> { }
 }
 
 namespace IL {

@@ -3,7 +3,7 @@ using Xunit;
 using static CreatureTemplate.Relationship.Type;
 using static CreatureTemplate.Type;
 
-// Through the example's host; the mods are initialised twice, and the hooks must go in once.
+// The mods are initialised twice; the hooks must go in once.
 public class MorskeTests {
   const string Blood = "MorskePrudzenja_Player<svB>{\"datas\":{\"0\":{\"isBlood\":true,\"colorStr\":\"FF8000\"}}}";
   static readonly RelationshipTracker.DynamicRelationship blood;
@@ -25,7 +25,7 @@ public class MorskeTests {
     Assert.Equal(("WaterWing.shader", "WaterDest"), (Session.rainWorld.Shaders["MorskePrudzenja.WaterWing"].shader.name, Morske.Plugin.noiseTexture.name));
   }
 
-  // A saved entry shows in the wings and the creatures below; none, or another player's, is the default.
+  // No entry, or another player's: the defaults.
   [Fact]
   public void ReadsOnlyItsOwnSavedEntry() {
     foreach (Session other in new Session[] { new(""), new(Blood, "Morske", 1) }) {
