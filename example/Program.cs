@@ -33,7 +33,7 @@ public class Session {
   }
 
   public Session(string save, string slugcat = "Morske", int playerNumber = 0) {
-    World world = new() { game = rCam.game = new() { rainWorld = rainWorld, GetStorySession = new() { saveState = new() { unrecognizedSaveStrings = save.Split("<svA>").ToList() } } } };
+    World world = new() { game = rCam.game = new() { rainWorld = rainWorld, GetStorySession = new() { saveState = new() { unrecognizedSaveStrings = save.Split("<svA>") } } } };
     player = new(new() { world = world, state = new() { playerNumber = playerNumber, slugcatCharacter = new(slugcat, false) } }, world);
     new PlayerGraphics(player).InitiateSprites(sLeaser, rCam);
   }

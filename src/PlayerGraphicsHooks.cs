@@ -15,7 +15,7 @@ namespace Morske.Hooks {
 
     private static void PlayerGraphics_ctor(On.PlayerGraphics.orig_ctor orig, PlayerGraphics self, PhysicalObject ow) {
       orig(self, ow);
-      if (!modules.TryGetValue(self, out _) && PlayerHooks.TryGetModule(self.player, out _)) {
+      if (!modules.TryGetValue(self, out _) && self.player.TryGetModule(out _)) {
         modules.Add(self, new PlayerGraphicsModule(self));
       }
     }

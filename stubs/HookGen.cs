@@ -109,13 +109,9 @@ namespace MonoMod.Cil {
     public ILCursor GotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates) => TryGotoNext(moveType, predicates) ? this : throw new KeyNotFoundException();
 
     public bool TryGotoNext(MoveType moveType, params Func<Instruction, bool>[] predicates) {
-      for (int i = index; i + predicates.Length <= context.Instrs.Count; i++) {
-        if (predicates.Select((predicate, j) => predicate(context.Instrs[i + j])).All(match => match)) {
-          index = i + predicates.Length;
-          return true;
-        }
-      }
-      return false;
+      int found = context.Instrs.FindIndex(index, instr => predicates.All(predicate => predicate(instr)));
+      if (found >= 0) index = found + 1;
+      return found >= 0;
     }
 
     public void Emit(OpCode opcode) => context.Instrs.Insert(index++, ILContext.Create(opcode, null));

@@ -41,7 +41,7 @@ public static class AssetManager {
 
 public class RainWorldGame { public RainWorld rainWorld; public StoryGameSession GetStorySession; }
 public class StoryGameSession { public SaveState saveState; }
-public class SaveState { public List<string> unrecognizedSaveStrings; }
+public class SaveState { public string[] unrecognizedSaveStrings; }
 public class World { public RainWorldGame game; }
 
 public class SlugcatStats {

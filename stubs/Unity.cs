@@ -3,7 +3,7 @@ global using UnityEngine;
 
 namespace UnityEngine {
   public record struct Vector2(float x, float y) {
-    public static Vector2 zero => new(0, 0);
+    public static Vector2 zero => default;
     public Vector2 normalized => x == 0 && y == 0 ? zero : this / (float)Math.Sqrt(x * x + y * y);
     public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
     public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);

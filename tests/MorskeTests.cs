@@ -3,14 +3,13 @@ using Xunit;
 using static CreatureTemplate.Relationship.Type;
 using static CreatureTemplate.Type;
 
-// The mods are initialised twice; the hooks must go in once.
 public class MorskeTests {
   const string Blood = "MorskePrudzenja_Player<svB>{\"datas\":{\"0\":{\"isBlood\":true,\"colorStr\":\"FF8000\"}}}";
   static readonly RelationshipTracker.DynamicRelationship blood;
 
   static MorskeTests() {
     Session.Load();
-    Session.rainWorld.OnModsInit();
+    Session.rainWorld.OnModsInit(); // once more: the hooks must go in once
     blood = new Session(Blood).Seen();
   }
 
@@ -25,7 +24,6 @@ public class MorskeTests {
     Assert.Equal(("WaterWing.shader", "WaterDest"), (Session.rainWorld.Shaders["MorskePrudzenja.WaterWing"].shader.name, Morske.Plugin.noiseTexture.name));
   }
 
-  // No entry, or another player's: the defaults.
   [Fact]
   public void ReadsOnlyItsOwnSavedEntry() {
     foreach (Session other in new Session[] { new(""), new(Blood, "Morske", 1) }) {
@@ -50,8 +48,8 @@ public class MorskeTests {
     morske.Tick();
     Assert.Equal(14, morske.sLeaser.sprites.Length);
     foreach (TriangleMesh wing in morske.sLeaser.sprites.Skip(12)) {
-      Assert.Equal(("Midground", Session.rainWorld.Shaders["MorskePrudzenja.WaterWing"], 0.2f, RWCustom.Custom.hexToColor("FF8000")),
-        (wing.container.name, wing.shader, wing._renderLayer._meshRenderer.material.GetFloat("_Magnitude"), wing.color));
+      Assert.Equal(("Midground", "MorskePrudzenja.WaterWing", 0.2f, RWCustom.Custom.hexToColor("FF8000")),
+        (wing.container.name, wing.shader.name, wing._renderLayer._meshRenderer.material.GetFloat("_Magnitude"), wing.color));
     }
     Assert.Equal(12, new Session(Blood, "White").sLeaser.sprites.Length);
   }
