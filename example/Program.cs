@@ -18,7 +18,6 @@ foreach (TriangleMesh wing in morske.sLeaser.sprites.OfType<TriangleMesh>()) {
     $"_Magnitude {wing._renderLayer._meshRenderer.material.GetFloat("_Magnitude")}");
 }
 
-// A player of a story session with that save, drawn through a room camera.
 public class Session {
   public static RainWorld rainWorld = new();
   public Player player;

@@ -14,7 +14,7 @@ public class Hook<T> where T : Delegate {
 internal static class HookChain {
   // A hooked method's body as orig inside its hooks, the last added outermost.
   public static T Run<T>(this Hook<T> hook, T orig) where T : Delegate {
-    ParameterExpression[] parameters = typeof(T).GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
+    var parameters = typeof(T).GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
     foreach (Delegate added in hook?.hooks?.GetInvocationList() ?? new Delegate[0]) {
       orig = Expression.Lambda<T>(Expression.Invoke(Expression.Constant(added), parameters.Prepend<Expression>(Expression.Constant(orig))), parameters).Compile();
     }
@@ -76,8 +76,8 @@ namespace IL {
     }
 
     private static IEnumerable<CodeInstruction> Transpiler(IEnumerable<CodeInstruction> instructions) {
-      List<CodeInstruction> originals = instructions.ToList();
-      List<Instruction> cecil = originals.Select(i => ILContext.Create(ILContext.cecilCodes[i.opcode.Value], i.operand)).ToList();
+      var originals = instructions.ToList();
+      var cecil = originals.Select(i => ILContext.Create(ILContext.cecilCodes[i.opcode.Value], i.operand)).ToList();
       ILContext il = new() { Instrs = cecil.ToList() };
       manipulator(il);
       return il.Instrs.Select(i => cecil.Contains(i) ? originals[cecil.IndexOf(i)] : i.Operand as CodeInstruction ?? new(ILContext.emitCodes[i.OpCode.Value], i.Operand));
@@ -94,9 +94,8 @@ namespace MonoMod.Cil {
       .Select(f => (System.Reflection.Emit.OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
 
     internal static Instruction Create(OpCode opcode, object operand) {
-      Instruction instruction = Instruction.Create(OpCodes.Nop);
-      instruction.OpCode = opcode;
-      instruction.Operand = operand;
+      var instruction = Instruction.Create(OpCodes.Nop);
+      (instruction.OpCode, instruction.Operand) = (opcode, operand);
       return instruction;
     }
   }

@@ -46,9 +46,7 @@ public class World { public RainWorldGame game; }
 
 public class SlugcatStats {
   public Name name;
-  public record struct Name(string value, bool register) {
-    public override string ToString() => value;
-  }
+  public record struct Name(string value, bool register) { public override string ToString() => value; }
 }
 
 public class CreatureTemplate {
@@ -92,9 +90,7 @@ public class Player : PhysicalObject {
     else if (animation == AnimationIndex.Roll) rollSpeed = isRivulet ? 1.5f : 1f;
   }
 
-  public class AnimationIndex {
-    public static readonly AnimationIndex None = new(), DeepSwim = new(), Roll = new();
-  }
+  public class AnimationIndex { public static readonly AnimationIndex None = new(), DeepSwim = new(), Roll = new(); }
   public enum BodyModeIndex { Default, Stand, Crawl, CorridorClimb, ClimbIntoShortCut }
 }
 

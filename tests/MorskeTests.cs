@@ -9,13 +9,14 @@ public class MorskeTests {
 
   static MorskeTests() {
     Session.Load();
-    Session.rainWorld.OnModsInit(); // once more: the hooks must go in once
+    Session.rainWorld.OnModsInit();
     blood = new Session(Blood).Seen();
   }
 
-  static CreatureTemplate.Relationship Sees(IUseARelationshipTracker ai, RelationshipTracker.DynamicRelationship seen, int times = 1) {
-    for (int i = 1; i < times; i++) ai.UpdateDynamicRelationship(seen);
-    return ai.UpdateDynamicRelationship(seen);
+  // What the creature makes of a blood Morske that it has seen so many times.
+  static CreatureTemplate.Relationship Sees(IUseARelationshipTracker ai, int times = 1) {
+    for (int i = 1; i < times; i++) ai.UpdateDynamicRelationship(blood);
+    return ai.UpdateDynamicRelationship(blood);
   }
 
   [Fact]
@@ -28,7 +29,7 @@ public class MorskeTests {
   public void ReadsOnlyItsOwnSavedEntry() {
     foreach (Session other in new Session[] { new(""), new(Blood, "Morske", 1) }) {
       other.Tick();
-      Assert.Equal((Color.white, new(Eats, 1)), (other.sLeaser.sprites[12].color, Sees(Session.Lizard(BlueLizard), other.Seen())));
+      Assert.Equal((Color.white, new(Eats, 1)), (other.sLeaser.sprites[12].color, ((IUseARelationshipTracker)Session.Lizard(BlueLizard)).UpdateDynamicRelationship(other.Seen())));
     }
   }
 
@@ -57,20 +58,20 @@ public class MorskeTests {
   [Fact]
   public void LizardsFearABloodMorskeUntilUsedToIt() {
     IUseARelationshipTracker blue = Session.Lizard(BlueLizard);
-    Assert.Equal(new(Afraid, 0.8f), Sees(blue, blood));
-    Assert.Equal(new(Afraid, 0), Sees(blue, blood, 699));
-    Assert.Equal(new(Eats, 1), Sees(blue, blood));
-    Assert.Equal(new(Ignores, 0), Sees(Session.Lizard(GreenLizard), blood));
-    Assert.Equal(new(Eats, 1), Sees(Session.Lizard(RedLizard), blood));
+    Assert.Equal(new(Afraid, 0.8f), Sees(blue));
+    Assert.Equal(new(Afraid, 0), Sees(blue, 699));
+    Assert.Equal(new(Eats, 1), Sees(blue));
+    Assert.Equal(new(Ignores, 0), Sees(Session.Lizard(GreenLizard)));
+    Assert.Equal(new(Eats, 1), Sees(Session.Lizard(RedLizard)));
   }
 
   [Fact]
   public void ScavengersFearABloodMorskeUntilUsedToItAndForgetUnseen() {
     ScavengerAI scavenger = new(new AbstractCreature(), null);
-    Assert.Equal(new(Afraid, 0.6f), Sees(scavenger, blood));
+    Assert.Equal(new(Afraid, 0.6f), Sees(scavenger));
     Assert.Equal(ScavengerAI.ViolenceType.NonLethal, ((ScavengerAI.ScavengerTrackState)blood.state).taggedViolenceType);
-    Assert.Equal(new(Ignores, 0), Sees(scavenger, blood, 1000));
+    Assert.Equal(new(Ignores, 0), Sees(scavenger, 1000));
     for (int i = 0; i < 800; i++) scavenger.Update();
-    Assert.Equal(Afraid, Sees(scavenger, blood).type);
+    Assert.Equal(Afraid, Sees(scavenger).type);
   }
 }
