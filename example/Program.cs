@@ -1,4 +1,4 @@
-// The host's part, as BepInEx and the game do it: enables the plug-in, initialises the mods, plays a short session.
+// The host's part: BepInEx enables the plug-in, the game initialises the mods and plays a short session.
 using Newtonsoft.Json.Linq;
 
 Session.Load();
@@ -46,5 +46,5 @@ public class Session {
 
   public RelationshipTracker.DynamicRelationship Seen() => new() { trackerRep = new() { representedCreature = player.abstractCreature }, state = new ScavengerAI.ScavengerTrackState() };
 
-  public static LizardAI Lizard(CreatureTemplate.Type type) => new() { creature = new() { creatureTemplate = new() { type = type } } };
+  public static IUseARelationshipTracker Lizard(CreatureTemplate.Type type) => new LizardAI { creature = new() { creatureTemplate = new() { type = type } } };
 }

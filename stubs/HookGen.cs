@@ -5,7 +5,7 @@ using MonoMod.Cil;
 using System.Linq.Expressions;
 using System.Reflection;
 
-public class Hook<T> where T : Delegate {
+public class Hook<T> {
   internal Delegate hooks;
   public static Hook<T> operator +(Hook<T> hook, Delegate added) => new() { hooks = Delegate.Combine(hook?.hooks, added) };
   public static Hook<T> operator -(Hook<T> hook, Delegate removed) => new() { hooks = Delegate.Remove(hook?.hooks, removed) };
@@ -13,7 +13,7 @@ public class Hook<T> where T : Delegate {
 
 internal static class HookChain {
   // A hooked method's body as orig inside its hooks, the last added outermost.
-  public static T Run<T>(this Hook<T> hook, T orig) where T : Delegate {
+  public static T Run<T>(this Hook<T> hook, T orig) {
     var parameters = typeof(T).GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
     foreach (Delegate added in hook?.hooks?.GetInvocationList() ?? new Delegate[0]) {
       orig = Expression.Lambda<T>(Expression.Invoke(Expression.Constant(added), parameters.Prepend<Expression>(Expression.Constant(orig))), parameters).Compile();
@@ -80,7 +80,8 @@ namespace IL {
       var cecil = originals.Select(i => ILContext.Create(ILContext.cecilCodes[i.opcode.Value], i.operand)).ToList();
       ILContext il = new() { Instrs = cecil.ToList() };
       manipulator(il);
-      return il.Instrs.Select(i => cecil.Contains(i) ? originals[cecil.IndexOf(i)] : i.Operand as CodeInstruction ?? new(ILContext.emitCodes[i.OpCode.Value], i.Operand));
+      return il.Instrs.Select(i => cecil.Contains(i) ? originals[cecil.IndexOf(i)] : i.Operand as CodeInstruction
+        ?? new((System.Reflection.Emit.OpCode)typeof(System.Reflection.Emit.OpCodes).GetField(i.OpCode.Code.ToString()).GetValue(null)));
     }
   }
 }
@@ -90,8 +91,6 @@ namespace MonoMod.Cil {
     public delegate void Manipulator(ILContext il);
     internal List<Instruction> Instrs;
     internal static Dictionary<short, OpCode> cecilCodes = typeof(OpCodes).GetFields().Select(f => (OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
-    internal static Dictionary<short, System.Reflection.Emit.OpCode> emitCodes = typeof(System.Reflection.Emit.OpCodes).GetFields()
-      .Select(f => (System.Reflection.Emit.OpCode)f.GetValue(null)).ToDictionary(o => o.Value);
 
     internal static Instruction Create(OpCode opcode, object operand) {
       var instruction = Instruction.Create(OpCodes.Nop);

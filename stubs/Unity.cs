@@ -48,7 +48,6 @@ namespace UnityEngine {
     public float GetFloat(string name) => (float)values[name];
   }
 
-  // A bundle here is a text file naming its assets.
   public class AssetBundle {
     private string[] names;
     public static AssetBundle LoadFromFile(string path) => File.Exists(path) ? new() { names = File.ReadAllLines(path) } : null;

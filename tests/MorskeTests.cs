@@ -13,7 +13,6 @@ public class MorskeTests {
     blood = new Session(Blood).Seen();
   }
 
-  // What the creature makes of a blood Morske that it has seen so many times.
   static CreatureTemplate.Relationship Sees(IUseARelationshipTracker ai, int times = 1) {
     for (int i = 1; i < times; i++) ai.UpdateDynamicRelationship(blood);
     return ai.UpdateDynamicRelationship(blood);
@@ -29,7 +28,7 @@ public class MorskeTests {
   public void ReadsOnlyItsOwnSavedEntry() {
     foreach (Session other in new Session[] { new(""), new(Blood, "Morske", 1) }) {
       other.Tick();
-      Assert.Equal((Color.white, new(Eats, 1)), (other.sLeaser.sprites[12].color, ((IUseARelationshipTracker)Session.Lizard(BlueLizard)).UpdateDynamicRelationship(other.Seen())));
+      Assert.Equal((Color.white, new(Eats, 1)), (other.sLeaser.sprites[12].color, Session.Lizard(BlueLizard).UpdateDynamicRelationship(other.Seen())));
     }
   }
 
