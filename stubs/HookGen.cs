@@ -12,7 +12,7 @@ public class Hook<T> {
 }
 
 internal static class HookChain {
-  // A hooked method's body as orig inside its hooks, the last added outermost.
+  // The body as orig inside the hooks, the last added outermost.
   public static T Run<T>(this Hook<T> hook, T orig) {
     var parameters = typeof(T).GetMethod("Invoke").GetParameters().Select(p => Expression.Parameter(p.ParameterType)).ToArray();
     foreach (Delegate added in hook?.hooks?.GetInvocationList() ?? new Delegate[0]) {

@@ -62,7 +62,7 @@ public class AbstractCreature { public World world; public CreatureTemplate crea
 public class BodyChunk { public Vector2 pos, vel; }
 
 public class PhysicalObject {
-  public BodyChunk[] bodyChunks = { new(), new() };
+  public BodyChunk[] bodyChunks = { new() { pos = new(0, 17) }, new() };
   public BodyChunk mainBodyChunk => bodyChunks[0];
   public PlayerGraphics graphicsModule;
 }
@@ -83,7 +83,7 @@ public class Player : PhysicalObject {
     self.slugcatStats = new() { name = self.playerState.slugcatCharacter };
   })(this, abstractCreature, world);
   public void Update(bool eu) => On.Player.Update.Run((self, e) => self.UpdateAnimation())(this, eu);
-  // Not inlined, so that the edit of IL.Player.UpdateAnimation runs.
+  // Not inlined, so that its IL edit runs.
   [MethodImpl(MethodImplOptions.NoInlining)]
   public void UpdateAnimation() {
     if (animation == AnimationIndex.DeepSwim) swimSpeed = isRivulet ? 1.5f : 1f;
