@@ -9,7 +9,7 @@ public class MorskeTests {
 
   static MorskeTests() {
     Session.Load();
-    Session.rainWorld.OnModsInit();
+    Session.rainWorld.OnModsInit(); // again: the hooks go in once
     blood = new Session(Blood).Seen();
   }
 
