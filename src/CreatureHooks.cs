@@ -65,7 +65,7 @@ namespace Morske.Hooks {
 
       public void Update() {
         if (noSeeCounter < 800) noSeeCounter++;
-        if (noSeeCounter >= 800) usedToBloodCounter--;
+        if (noSeeCounter >= 800 && usedToBloodCounter > 0) usedToBloodCounter--;
       }
 
       public CreatureTemplate.Relationship UpdateDynamicRelationship(On.ScavengerAI.orig_IUseARelationshipTracker_UpdateDynamicRelationship orig, ScavengerAI self, RelationshipTracker.DynamicRelationship dRelation) {

@@ -70,7 +70,7 @@ public class MorskeTests {
     Assert.Equal(new(Afraid, 0.6f), Sees(scavenger));
     Assert.Equal(ScavengerAI.ViolenceType.NonLethal, ((ScavengerAI.ScavengerTrackState)blood.state).taggedViolenceType);
     Assert.Equal(new(Ignores, 0), Sees(scavenger, 1000));
-    for (int i = 0; i < 800; i++) scavenger.Update();
-    Assert.Equal(Afraid, Sees(scavenger).type);
+    for (int i = 0; i < 2800; i++) scavenger.Update();
+    Assert.Equal(new(Afraid, 0.3f), Sees(scavenger, 800));
   }
 }
