@@ -31,7 +31,7 @@ namespace Morske.Hooks {
       );
       while (c.TryGotoNext(MoveType.After,
         i => i.MatchLdsfld<AnimationIndex>(nameof(AnimationIndex.Roll)) || i.MatchCall<Player>("get_isRivulet"))) {
-        if (c.Prev.OpCode != Mono.Cecil.Cil.OpCodes.Call) return;
+        if (c.Prev.OpCode != OpCodes.Call) return;
         c.Emit(OpCodes.Ldarg_0);
         c.EmitDelegate<Func<bool, Player, bool>>((re, self) =>
           re || self.slugcatStats.name == Plugin.SlugName);
