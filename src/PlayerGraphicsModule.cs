@@ -70,12 +70,12 @@ namespace Morske.Hooks {
         sLeaser.sprites[6].MoveBehindOtherNode(sLeaser.sprites[3]);
       }
 
-      Vector2 vector = Vector2.Lerp(self.drawPositions[0, 1], self.drawPositions[0, 0], timeStacker);
-      Vector2 vector2 = Vector2.Lerp(self.drawPositions[1, 1], self.drawPositions[1, 0], timeStacker);
+      Vector2 bodyPos = Vector2.Lerp(self.drawPositions[0, 1], self.drawPositions[0, 0], timeStacker);
+      Vector2 hipsPos = Vector2.Lerp(self.drawPositions[1, 1], self.drawPositions[1, 0], timeStacker);
       Vector2 pos = Vector2.Lerp(self.head.lastPos, self.head.pos, timeStacker);
-      float fac = Mathf.Clamp(Custom.AimFromOneVectorToAnother(Vector2.zero, (pos - vector2).normalized), -30, 30);
-      Vector2 vector3 = Custom.DirVec(vector, vector2);
-      Vector2 perpendicular = Custom.PerpendicularVector(vector3);
+      float fac = Mathf.Clamp(Custom.AimFromOneVectorToAnother(Vector2.zero, (pos - hipsPos).normalized), -30, 30);
+      Vector2 hipsDir = Custom.DirVec(bodyPos, hipsPos);
+      Vector2 perpendicular = Custom.PerpendicularVector(hipsDir);
 
       int index = 0;
       if (self.player.bodyMode == Player.BodyModeIndex.Stand) {
@@ -91,7 +91,7 @@ namespace Morske.Hooks {
         else mesh.MoveInFrontOfOtherNode(sLeaser.sprites[0]);
 
         Vector2 wingp = Vector2.Lerp(wings[i].lastPos, wings[i].pos, timeStacker);
-        Vector2 wingdir = vector - vector3 * 5 - perpendicular * (i == 0 ? -1 : 1) * Custom.Dist(wingp, vector) / 4;
+        Vector2 wingdir = bodyPos - hipsDir * 5 - perpendicular * (i == 0 ? -1 : 1) * Custom.Dist(wingp, bodyPos) / 4;
         for (int j = 0; j < mesh.vertices.Length / 2; j++) {
           Vector2 per = Vector2.Perpendicular(Custom.DirVec(wingp, wingdir)) * (i == 1 ? -1 : 1);
           float fac2 = Mathf.InverseLerp(0, mesh.vertices.Length / 2 - 1, j);
@@ -113,8 +113,8 @@ namespace Morske.Hooks {
       if (!playerRef.TryGetTarget(out PlayerGraphics self)) return;
 
       wingColor = Color.Lerp(wingColor, toWingColor, 0.1f);
-      Vector2 vector = Custom.DirVec(self.player.bodyChunks[1].pos, self.player.bodyChunks[0].pos);
-      Vector2 perpendicular = Custom.PerpendicularVector(vector);
+      Vector2 bodyDir = Custom.DirVec(self.player.bodyChunks[1].pos, self.player.bodyChunks[0].pos);
+      Vector2 perpendicular = Custom.PerpendicularVector(bodyDir);
       float fac = Mathf.Clamp(Custom.AimFromOneVectorToAnother(Vector2.zero, (self.head.pos - self.drawPositions[1, 0]).normalized), -30, 30);
       float facValue;
       int index = 0;
@@ -132,7 +132,7 @@ namespace Morske.Hooks {
       for (int i = 0; i < 2; i++) {
         wings[i].Update();
         wings[i].ConnectToPoint(
-          self.player.mainBodyChunk.pos + vector * 5 + perpendicular * (i == 0 ? -1 : 1) *
+          self.player.mainBodyChunk.pos + bodyDir * 5 + perpendicular * (i == 0 ? -1 : 1) *
           Mathf.Lerp(100 / 3f, index != i ? 100f / 6f : WingWidth, facValue),
           3f,
           false,
