@@ -91,12 +91,12 @@ namespace Morske.Hooks {
         else mesh.MoveInFrontOfOtherNode(sLeaser.sprites[0]);
 
         Vector2 wingp = Vector2.Lerp(wings[i].lastPos, wings[i].pos, timeStacker);
-        Vector2 wingdir = bodyPos - hipsDir * 5 - perpendicular * (i == 0 ? -1 : 1) * Custom.Dist(wingp, bodyPos) / 4;
+        Vector2 wingRoot = bodyPos - hipsDir * 5 - perpendicular * (i == 0 ? -1 : 1) * Custom.Dist(wingp, bodyPos) / 4;
         for (int j = 0; j < mesh.vertices.Length / 2; j++) {
-          Vector2 per = Vector2.Perpendicular(Custom.DirVec(wingp, wingdir)) * (i == 1 ? -1 : 1);
+          Vector2 per = Vector2.Perpendicular(Custom.DirVec(wingp, wingRoot)) * (i == 1 ? -1 : 1);
           float fac2 = Mathf.InverseLerp(0, mesh.vertices.Length / 2 - 1, j);
-          mesh.MoveVertice(2 * j, Vector2.Lerp(wingdir, wingp, fac2) - wings[i].rad / 2 * per - camPos);
-          mesh.MoveVertice(2 * j + 1, Vector2.Lerp(wingdir, wingp, fac2) + wings[i].rad / 2 * per - camPos);
+          mesh.MoveVertice(2 * j, Vector2.Lerp(wingRoot, wingp, fac2) - wings[i].rad / 2 * per - camPos);
+          mesh.MoveVertice(2 * j + 1, Vector2.Lerp(wingRoot, wingp, fac2) + wings[i].rad / 2 * per - camPos);
         }
         mesh.color = wingColor;
         mesh.isVisible = Custom.Dist(mesh.vertices[0], mesh.vertices[mesh.vertices.Length - 1]) < 100f;
